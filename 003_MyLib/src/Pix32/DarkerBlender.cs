@@ -1,0 +1,108 @@
+namespace MyLib.Pix32
+{
+    class DarkerBlender : PixelBlender
+    {
+        public override Pixel Blend(Pixel sp, Pixel dp)
+        {
+            if (sp.A == 0)
+            {
+                return dp;
+            }
+
+            int v0, v1, v2, a;
+
+            // Opaque destination: a is the destination moved toward the source by sp.A. Keeping
+            // the lower value means the result is never brighter than dp. E.g. dp.R=200, sp.R=50,
+            // sp.A=128 gives -19200/255 = -75 (truncated), so 125.
+            if (dp.A == 255)
+            {
+                a = sp.A * (sp.R - dp.R) / 255 + dp.R;
+                if (a < dp.R)
+                {
+                    v0 = a;
+                }
+                else
+                {
+                    v0 = dp.R;
+                }
+
+                a = sp.A * (sp.G - dp.G) / 255 + dp.G;
+                if (a < dp.G)
+                {
+                    v1 = a;
+                }
+                else
+                {
+                    v1 = dp.G;
+                }
+
+                a = sp.A * (sp.B - dp.B) / 255 + dp.B;
+                if (a < dp.B)
+                {
+                    v2 = a;
+                }
+                else
+                {
+                    v2 = dp.B;
+                }
+
+                return new Pixel(v0, v1, v2);
+            }
+
+            // _a0 is source over destination, _a1 destination over source. Both share the
+            // denominator a1, so comparing numerators picks the darker value before dividing.
+            int a0 = dp.A + sp.A - sp.A * dp.A / 255;
+            int a1 = a0 * 255;
+            int a2 = (255 - sp.A) * dp.A;
+            int a3 = (255 - dp.A) * sp.A;
+            int a5;
+            int a6;
+            int a7;
+
+
+            {
+                int _a0 = a2 * dp.R + sp.R * sp.A * 255;
+                int _a1 = a3 * sp.R + dp.R * dp.A * 255;
+
+                if (_a0 < _a1)
+                {
+                    a5 = _a0 / a1;
+                }
+                else
+                {
+                    a5 = _a1 / a1;
+                }
+            }
+
+            {
+                int _a0 = a2 * dp.G + sp.G * sp.A * 255;
+                int _a1 = a3 * sp.G + dp.G * dp.A * 255;
+
+                if (_a0 < _a1)
+                {
+                    a6 = _a0 / a1;
+                }
+                else
+                {
+                    a6 = _a1 / a1;
+                }
+            }
+
+            {
+                int _a0 = a2 * dp.B + sp.B * sp.A * 255;
+                int _a1 = a3 * sp.B + dp.B * dp.A * 255;
+
+                if (_a0 < _a1)
+                {
+                    a7 = _a0 / a1;
+                }
+                else
+                {
+                    a7 = _a1 / a1;
+                }
+            }
+
+            return new Pixel(a0, a5, a6, a7);
+        }
+    }
+}
