@@ -157,8 +157,8 @@ namespace Brilator.Painter.Storage
                         // The layer rectangle is written as top, left, bottom, right. It is built
                         // from Location and Size, so a layer at (10,20) of size 30x40 gives 20,
                         // 10, 60, 40.
-                        writer.Write(layer.Location.X);
                         writer.Write(layer.Location.Y);
+                        writer.Write(layer.Location.X);
                         writer.Write(layer.Location.Y + layer.Size.Height);
                         writer.Write(layer.Location.X + layer.Size.Width);
                         // 3 channels RGB. Additional alpha channel for the transprency mask(RGBA)

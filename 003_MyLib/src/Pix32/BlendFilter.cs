@@ -20,7 +20,9 @@ namespace MyLib.Pix32
 		    Dissolve,
 		    Erase,
 			NormalPreserveAlpha,
-			PigmentBlend
+			PigmentBlend,
+			Buildup,
+			ErasePreserveAlpha
     }
 
 	public class BlendFilter : Filter
@@ -56,6 +58,11 @@ namespace MyLib.Pix32
 					case BlendMode.Erase: pixelBlender = new EraseBlender(); break;
 					case BlendMode.NormalPreserveAlpha: pixelBlender = new NormalPreserveAlphaBlender(); break;
 					case BlendMode.PigmentBlend: pixelBlender = new PigmentBlendBlender(); break;
+					// Build-up strokes darken where they overlap, as multiply does.
+					case BlendMode.Buildup: pixelBlender = new MultiplyBlender(); break;
+					// The eraser on an opaque layer paints its colour (the second colour) and keeps
+					// the alpha, as clearing an opaque layer does.
+					case BlendMode.ErasePreserveAlpha: pixelBlender = new NormalPreserveAlphaBlender(); break;
 					default: throw new NotImplementedException();
 				}
 			}

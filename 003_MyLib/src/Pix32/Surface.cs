@@ -52,6 +52,12 @@ namespace MyLib.Pix32
 
 		protected Surface() { }
 
+		/// <summary>
+		/// A plain surface only points at memory owned elsewhere, so there is nothing to free;
+		/// MemorySurface frees its own pixels.
+		/// </summary>
+		public virtual void Dispose() { }
+
 		public unsafe Surface(int w,
 							  int h,
 							  int stride,
