@@ -35,15 +35,15 @@ namespace MyLib.Pix32.Effects
 				dstTrim.CopyFrom (srcTrim);
 				BlendFilter Bf = new BlendFilter ();
 				Bf.BlendMode = BlendMode.Multiply;
-				// The Multiply blend is applied to all of dst, not only the trimmed area.
-				Bf.Apply (Pixel.FromColor (color.Value), dst);
+				// The Multiply blend is applied only to the trimmed area of dst.
+				Bf.Apply (Pixel.FromColor (color.Value), dstTrim);
 				// Only the channel picked by the 255 in this pixel is copied back from the source,
 				// restoring it after the multiply.
-				dst.CopyFrom (srcTrim, new Pixel(255, 0, 0, 0));
+				dstTrim.CopyFrom (srcTrim, new Pixel(255, 0, 0, 0));
 			}
 		}
 
-        public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect, MemorySurface selectionMask, Rectangle selectionBounds)
+        unsafe public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect, MemorySurface selectionMask, Rectangle selectionBounds)
         {
             Surface srcTrim;
 			Surface dstTrim;

@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using MyLib;
-using MyLib.Math;
 using MyLib.Pix32;
 using MyLib.Pix32.Effects;
 using System.Windows.Media.Effects;

@@ -23,7 +23,7 @@ namespace MyLib.Pix32.Effects
         public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect)
         {
             NoiseFilter filter = new NoiseFilter();
-            filter.NoiseType = NoiseType.Mono;
+            filter.NoiseType = NoiseType.Monochrome;
             // Float division; with integer division any value below 100 would become 0. For
             // example, 10 gives 0.1.
             filter.Amount = amount.Value / 100.0f;
@@ -34,7 +34,7 @@ namespace MyLib.Pix32.Effects
         public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect, MemorySurface selectionMask, Rectangle selectionBounds)
         {
             NoiseFilter filter = new NoiseFilter();
-            filter.NoiseType = NoiseType.Mono;
+            filter.NoiseType = NoiseType.Monochrome;
             filter.Amount = amount.Value / 100.0f;
 
             filter.Apply(src, srcOffset, dst, dstDirtyRect, selectionMask, selectionBounds);
