@@ -9,22 +9,18 @@ using System.IO;
 
 using MyLib.Pix32;
 using MyLib.Pix32.UI;
-using MyLib.Drawing2D.GraphicsPath;
-using MyLib.DrawTools;
-using MyLib.DrawTools.ShapeLib;
 using MyLib.UI;
 using Brilator.Painter.UI;
 using Brilator.Painter.Tools;
-using Brilator.Painter.Helpers;
 using Brilator.Painter.History;
 using Brilator.Painter.Properties;
-using Brilator.Painter.Types;
 using CommonLib.UI;
 using MyLib.OpenPSDLib.Photoshop;
 
 using WPoint = System.Windows.Point;
 using WPixel = MyLib.Pix32.Pixel;
 using System.Windows.Threading;
+using ColorPickerCtrl = Brilator.Painter.UI.WPFCtrl.ColorPickerCtrl;
 
 
 namespace Brilator.Painter.Framework
@@ -491,10 +487,10 @@ namespace Brilator.Painter.Framework
                 MessageWindow.Show(Resources.SelectionTooSmall, Resources.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            // Negative amounts cut away the margins around the bounds taken before SyncSelection.
+            // Negative amounts cut away the margins around the bounds taken after SyncSelection.
             // On a 100-wide document with bounds X=10 and width 60, left is -10 and right is 70 -
             // 100 = -30, which leaves 60 pixels.
-            ResizeCanvas(-oldBounds.X, -oldBounds.Y, oldBounds.Right - document.Width, oldBounds.Bottom - document.Height);
+            ResizeCanvas(-newBounds.X, -newBounds.Y, newBounds.Right - document.Width, newBounds.Bottom - document.Height);
             RedrawPaintControl();
             workspace.InvalidateAll();
         }

@@ -215,7 +215,7 @@ namespace Brilator.Painter.Framework
                         point2.X = this.selectedLayer.ZeroPoint.X - layer.ZeroPoint.X;
                         zeroPoint.X = 0;
                     }
-                    if ((layer.AllSize.Height - layer.StartPoint.Y) > (this.selectedLayer.AllSize.Height - this.selectedLayer.StartPoint.Y))
+                    if ((layer.AllSize.Height - layer.ZeroPoint.Y) > (this.selectedLayer.AllSize.Height - this.selectedLayer.ZeroPoint.Y))
                     {
                         y += layer.AllSize.Height - layer.ZeroPoint.Y;
                     }
@@ -374,7 +374,9 @@ namespace Brilator.Painter.Framework
                     if (layer.AllSize.Width < num3 || layer.AllSize.Height < num4)
                     {
                         layer.AllSize = new Size(num3, num4);
-                        layer.ResizeImage(num3, num4);
+                        // Growing the canvas keeps the pixels unscaled: Expand rebuilds the layer at
+                        // its new AllSize with the old pixels at StartPoint (ResizeImage resamples).
+                        layer.Expand();
                         layer.OnDocumentResize();
                     }
                     else

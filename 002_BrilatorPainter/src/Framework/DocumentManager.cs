@@ -5,7 +5,6 @@ using MyLib.Pix32;
 using Brilator.Painter.Properties;
 using Brilator.Painter.Storage;
 using Brilator.Painter.UI;
-using Brilator.Painter.UI.Dialogs;
 using MyLib.Pix32.UI;
 using CommonLib.UI;
 using System.Windows;

@@ -951,9 +951,9 @@ namespace Brilator.Painter.Framework
     /// <value>The tolerance.</value>
     public float Tolerance
     {
-      // The public value is normalised to 0..1. The setter truncates to whole steps of 1/255.
-      get { return tolerance / 255f; }
-      set { tolerance = (int)(value * 255); }
+      // The public value is a fraction 0..1; the field holds it as a percentage (0..100).
+      get { return tolerance / 100f; }
+      set { tolerance = value * 100f; }
     }
 
     /// <summary>
@@ -973,7 +973,7 @@ namespace Brilator.Painter.Framework
     {
       InitMask();
       filter.Antialias = antialias;
-      // tolerance holds a 0..255 value, and the filter receives it divided by 100. For example,
+      // tolerance holds a 0..100 value, and the filter receives it divided by 100. For example,
       // the default 20 becomes 0.2.
       filter.Tolerance = tolerance / 100f;
     }

@@ -5,7 +5,6 @@ using System.Drawing;
 using MyLib.Pix32;
 using System.Windows.Forms;
 using MyLib;
-using CommonLib.Action2;
 using MyLib.UI;
 using Brilator.Painter.Tools;
 using System.Drawing.Drawing2D;
@@ -13,7 +12,6 @@ using CommonLib.UI;
 using Brilator.Painter.Properties;
 using Brilator.Painter.History;
 using System.Threading.Tasks;
-using CommonLib.Helper;
 
 namespace Brilator.Painter.Framework
 {
@@ -227,8 +225,8 @@ namespace Brilator.Painter.Framework
         }
         public void UndoRedoSelection(List<GraphicsPath> oldPath, MemorySurface srcMask, int oldAllDeltaX, int oldAllDeltaY)
         {
-            ModifySelectionUndoRecord selectionRecord
-                = new ModifySelectionUndoRecord(this,
+            ModifySurfaceUndoRecord selectionRecord
+                = new ModifySurfaceUndoRecord(this,
                     srcMask, oldPath, oldAllDeltaX, oldAllDeltaY);
             this.canvas.UndoManager.AddRecord(selectionRecord);
             Update();
@@ -448,10 +446,10 @@ namespace Brilator.Painter.Framework
         }
         public void Clear(Rectangle rect)
         {
-            // Fills in workSurface coordinates. Touch then treats rect as document coordinates and
-            // shifts it by ZeroPoint.
+            // Fills in workSurface coordinates. Touch takes document coordinates and shifts them by
+            // ZeroPoint, so rect is shifted back first.
             workSurface.Fill(Pixel.FromColor(BackColor), rect);
-            Touch(rect);
+            Touch(new Rectangle(rect.X - canvas.Document.SelectedLayer.ZeroPoint.X, rect.Y - canvas.Document.SelectedLayer.ZeroPoint.Y, rect.Width, rect.Height));
         }
 
         public void Restore()
@@ -666,7 +664,7 @@ namespace Brilator.Painter.Framework
                 return true;
 
             //Move工具除外
-            if (this.canvas.CurrentTool is MoveTool)
+            if (this.canvas.CurrentTool is MoveToolV2)
                 return true;
 
             //当前图层不可用

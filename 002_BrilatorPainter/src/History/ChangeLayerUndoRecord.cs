@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using Brilator.Painter.Framework;
-using Brilator.Painter.UI.Controls;
+using Brilator.Painter.UI.WPFCtrl;
 using MyLib.UI;
 
 namespace Brilator.Painter.History
@@ -10,14 +10,14 @@ namespace Brilator.Painter.History
     /// </summary>
     class ChangeLayerUndoRecord : UndoRecord
     {
-        LayersPanel layersPanel;
+        LayerPanelCtrl layersPanel;
         int layerIndex;
         bool[] layerVisible;
 
 		/// <summary>
         /// 初始化ChangeLayerUndoRecord实例
 		/// </summary>
-        public ChangeLayerUndoRecord(LayersPanel layersPanel)
+        public ChangeLayerUndoRecord(LayerPanelCtrl layersPanel)
         {
             this.layersPanel = layersPanel;
             Description = "Change Layer";

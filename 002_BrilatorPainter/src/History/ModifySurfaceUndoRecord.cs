@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using MyLib.Drawing.Drawing2DEffect;
 using Brilator.Painter.Framework;
 using MyLib.Pix32;
 using MyLib.UI;

@@ -59,6 +59,11 @@ namespace Brilator.Painter.Painting
         CartoonFill,
         Textured,
         Clone,
-        Smudge
+        Smudge,
+        /// <summary>
+        /// The image brush's other choice beside Captured (the "Image" radio button of the brush
+        /// dialog), so it is the coloured image dab.
+        /// </summary>
+        Default = Image
     }
 }

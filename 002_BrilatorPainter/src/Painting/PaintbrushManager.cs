@@ -234,7 +234,9 @@ namespace Brilator.Painter.Painting
 
         public void DrawBezierCurves(PointF[] allBezier, float p)
         {
-            this.painter.DrawBezierCurves(allBezier, 1f);
+            // Curve points are in document coordinates; like StrokePoint, shift them into layer coordinates.
+            var zero = canvas.Document.SelectedLayer.ZeroPoint;
+            this.painter.DrawBezierCurves(Array.ConvertAll(allBezier, pt => new PointF(pt.X + zero.X, pt.Y + zero.Y)), 1f);
         }
 
         /// <summary>

@@ -1350,8 +1350,9 @@ namespace Brilator.Painter.Painting
                         if (col >= 0)
                         {
                             // With a selection, only pixels whose mask blue is 255 are changed, so
-                            // soft mask edges are left alone.
-                            if (!isUseSelection || selection[row][col].B == 255)
+                            // soft mask edges are left alone. The mask is in document coordinates,
+                            // so layer positions are shifted back by zeroPoint, as the dab path does.
+                            if (!isUseSelection || (selectionBounds.Contains(col, row) && selection[row - zeroPoint.Y][col - zeroPoint.X].B == 255))
                             {
                                 float f = flow * (float)tipFunc.GetWeight(radius,
                                     (float)MathX.Norm(col + 0.5f - x, row + 0.5f - y)) * 255;

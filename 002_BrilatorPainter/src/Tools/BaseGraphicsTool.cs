@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Brilator.Painter.Framework;
 using MyLib.Pix32;
-using MyLib.Pix32.Filters;
 using Brilator.Painter.UI;
 using Brilator.Painter.UI.WPFCtrl;
 
@@ -312,8 +311,9 @@ namespace Brilator.Painter.Tools
                                 drawBounds.Height = 1;
                             }
 
-                            // The fill uses the rotated path, which is in workspace coordinates.
-                            // It is painted onto WorkSurface, not onto the layer directly.
+                            // The fill uses the rotated path, which is in document coordinates;
+                            // it is shifted by ZeroPoint onto WorkSurface, as Touch shifts bounds.
+                            g.TranslateTransform(Workspace.Canvas.Document.SelectedLayer.ZeroPoint.X, Workspace.Canvas.Document.SelectedLayer.ZeroPoint.Y);
                             g.FillPath(brush, selectedPath);
 
                             bounds = Rectangle.Round(selectedPath.GetBounds());

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using CommonLib.Win32Helper;
 using Brilator.Painter.UI.WPFCtrl;
 using Brilator.Painter.Properties;
 using Brilator.Painter.Painting;

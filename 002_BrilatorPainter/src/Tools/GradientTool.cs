@@ -3,11 +3,8 @@ using Brilator.Painter.Framework;
 using Brilator.Painter.UI.WPFCtrl;
 using System.Windows.Forms;
 using System.Drawing;
-using Brilator.Painter.UI.WPFCtrl.ViewModel;
 using MyLib.Pix32;
 using MyLib;
-using Brilator.Painter.UI.WPFCtrl.AppCommand;
-using Brilator.Painter.UI.WPFCtrl.Service;
 
 namespace Brilator.Painter.Tools
 {
@@ -120,9 +117,9 @@ namespace Brilator.Painter.Tools
                             Gradient(Pixel.FromColor(Workspace.Color), Pixel.FromColor(Workspace.SecondColor), startPoint, new PointF(penState.X, penState.Y));
                         }
                         Rectangle rect = Workspace.Selection.Bounds;
-                        // Selection bounds are relative to the layer, so the touched rectangle is
-                        // shifted by the layer's ZeroPoint into document space.
-                        Workspace.Touch(new Rectangle(new Point(Workspace.Canvas.Document.SelectedLayer.ZeroPoint.X + rect.X, Workspace.Canvas.Document.SelectedLayer.ZeroPoint.Y + rect.Y), rect.Size));
+                        // Selection bounds are in document space; Touch itself shifts them by the
+                        // layer's ZeroPoint into layer surface space.
+                        Workspace.Touch(rect);
                         Workspace.EndEdit();
                     }
                     else

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using MyLib.Pix32;
 using Brilator.Painter.Framework;
 using Brilator.Painter.Properties;
-using MyLib.Factory;
 using System.Collections.Generic;
 using Brilator.Painter.UI.WPFCtrl;
 #endregion
@@ -682,7 +681,7 @@ namespace Brilator.Painter.Tools
                     int dx = (int)penState.X - mouseDownPoint.X;
                     int dy = (int)penState.Y - mouseDownPoint.Y;                    
 
-                    if (dx != 0 && dy != 0)
+                    if (dx != 0 || dy != 0)
                     {
                         Workspace.Canvas.Document.SelectedLayer.Location = new Point(layerPoint.X + dx, layerPoint.Y + dy);
                         Rectangle tempBounds = new Rectangle(moveBounds.X + dx,
@@ -765,11 +764,11 @@ namespace Brilator.Painter.Tools
                 }
                 else if (penState.LocationPoint == mouseDownPoint)
                 {
-                    // Searches from the last layer index down. The first layer with a
-                    // non-transparent pixel under the click is selected.
+                    // Searches from the last layer index down. The first shown layer (visible, opacity
+                    // above 0) with a non-transparent pixel under the click is selected.
                     for (int i = Workspace.Canvas.Document.Layer_list.Count - 1; i >= 0 ; i--)
                     {
-                        if (Workspace.Canvas.Document.Layer_list[i].Opacity != 0 || Workspace.Canvas.Document.Layer_list[i].Visible)
+                        if (Workspace.Canvas.Document.Layer_list[i].Opacity != 0 && Workspace.Canvas.Document.Layer_list[i].Visible)
                         {
                             BitmapLayer curLayer = Workspace.Canvas.Document.Layer_list[i] as BitmapLayer;
                             int parentX = penState.LocationPoint.X - curLayer.Location.X;

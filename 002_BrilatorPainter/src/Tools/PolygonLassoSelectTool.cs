@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using MyLib.Pix32;
-using MyLib.Tools;
 using Brilator.Painter.Framework;
 using Brilator.Painter.UI;
 using System.Drawing.Imaging;

@@ -7,7 +7,6 @@ using Brilator.Painter.Painting;
 using Brilator.Painter.UI;
 using Brilator.Painter.UI.WPFCtrl;
 using MyLib;
-using MyLib.Drawing;
 using MyLib.Pix32;
 using MyLib.UI;
 

@@ -318,8 +318,9 @@ namespace Brilator.Painter.Tools
             Workspace.Invalidate(contentBounds);
             Rectangle transBounds = Rectangle.Round(tranQuadPath.GetBounds());
             // The changed areas are committed as one edit unless the last action was an undo,
-            // which already shows the untransformed state.
-            if (contentBounds != transBounds || !isFlipX || !isFlipY)
+            // which already shows the untransformed state. Flips, 180-degree turns and distortions
+            // can keep the bounds, so any area with content is committed.
+            if (!contentBounds.IsEmpty || !transBounds.IsEmpty)
             {
                 if (!isUndo)
                 {
@@ -645,8 +646,8 @@ namespace Brilator.Painter.Tools
                 if (tType == TransformType.Rotate)
                 {
                     RectangleF rect = tranQuadPath.GetBounds();
-                    lastDragAngle = MathX.RadianToDegree((float)(Math.Atan2(e.Y - (rect.Y + rect.Height / 2),
-                        e.X - (rect.X + rect.Width / 2))));
+                    lastDragAngle = MathX.RadianToDegree((float)(Math.Atan2(penState.Y - (rect.Y + rect.Height / 2),
+                        penState.X - (rect.X + rect.Width / 2))));
                 }
                 else if (tType == TransformType.Scale)
                 {

@@ -20,6 +20,7 @@ using CommonLib.UI;
 using Resources = Brilator.Painter.Properties.Resources;
 using Visibility = System.Windows.Visibility;
 using ScaleTransform = System.Windows.Media.ScaleTransform;
+using ColorPickerCtrl = Brilator.Painter.UI.WPFCtrl.ColorPickerCtrl;
 namespace Brilator.Painter.UI
 {
     [System.Reflection.Obfuscation(Exclude=true, ApplyToMembers=false)]
@@ -328,6 +329,7 @@ namespace Brilator.Painter.UI
                 {
                     Filter.Is_Use_Ocl = Filter.oclInitialize() == 0;
                     mainMenuCtrl.IsCanUseOCL.IsEnabled = Filter.Is_Use_Ocl;
+                    mainMenuCtrl.IsCanUseOCL.IsChecked = Filter.Is_Use_Ocl;
                 }
                 catch (Exception)
                 {
@@ -716,13 +718,13 @@ namespace Brilator.Painter.UI
                         }
                         break;
                     case Keys.N:
-                        CreateNewDocument();
+                        menuItemNew_Click(this, EventArgs.Empty);
                         break;
                     case Keys.O:
-                        documentManager.DoOpen();
+                        menuItemOpen_Click(this, EventArgs.Empty);
                         break;
                     case Keys.S:
-                        documentManager.DoSave();
+                        menuItemSave_Click(this, EventArgs.Empty);
                         break;
                     case Keys.Q:
                         this.Close();

@@ -27,6 +27,7 @@ namespace Brilator.Painter.UI
         PRO = 0,                    // 专业版
         OEM = 1,                    // 项目交流版
         STD = 2,                    // 标准版
-        DEMO = 3                    // 演示版
+        DEMO = 3,                   // 演示版
+        PS = PRO                    // the full edition under the name the layer panel checks
     }
 }

@@ -76,7 +76,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                     {
                         this.ImageListViewOfPattern.SelectedItem = text;
                         this.TagText.Text = "";
-                        MessageWindow.Show("素材名称无效", Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                        MessageWindow.Show("素材名称无效", Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                         return;
                     }
                     // Tags are stored trimmed and duplicates are skipped.
@@ -94,7 +94,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                 {
                     this.ImageListViewOfPattern.SelectedItem = photo2;
                     this.TagText.Text = "";
-                    MessageWindow.Show("每个素材都需要添加标签", Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+                    MessageWindow.Show("每个素材都需要添加标签", Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                     return;
                 }
             }
@@ -243,11 +243,11 @@ namespace Brilator.Painter.UI.WPFCtrl
                 }
                 catch (ApplicationException ex)
                 {
-                    CommonLib.UI.MessageWindow.Show(ex.Message, Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                    CommonLib.UI.MessageWindow.Show(ex.Message, Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                 }
                 catch (System.Exception)
                 {
-                    CommonLib.UI.MessageWindow.Show(Resources.DataInvalid, Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                    CommonLib.UI.MessageWindow.Show(Properties.Resources.DataInvalid, Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                 }
             }
         }
@@ -261,7 +261,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                 || photo.Image.Height < 0 || photo.Image.Height > MAX_HEIGHT)
             {
                 photo.Image.Dispose();
-                throw new System.ApplicationException(Resources.PatternSizeToLarge);
+                throw new System.ApplicationException(Properties.Resources.PatternSizeToLarge);
             }
             photo.TagList = new List<string>();
             this.patternImages.Add(photo);

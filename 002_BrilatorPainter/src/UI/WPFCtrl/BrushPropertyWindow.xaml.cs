@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Brilator.Painter.Painting;
 using Brilator.Painter.Properties;
-using Brilator.Painter.UI.LibCtrl;
 using CommonLib;
 using CommonLib.UI;
 
@@ -88,9 +87,9 @@ namespace Brilator.Painter.UI.WPFCtrl
             else if (paintBrush.Name == paintBrushes[6].Name || paintBrush.Name == paintBrushes[7].Name || paintBrush.Name == paintBrushes[8].Name)
             {
                 SpraygunSelection.Visibility = Visibility.Collapsed;
-                if (paintBrush.Name == paintBrushes[7].Name)
+                if (paintBrush.Name == paintBrushes[6].Name)
                     FineSprayAirbrush.IsChecked = true;
-                else if (paintBrush.Name == paintBrushes[6].Name)
+                else if (paintBrush.Name == paintBrushes[7].Name)
                     DigitalAirbrush.IsChecked = true;
                 else
                     Graffiti.IsChecked = true;
@@ -230,12 +229,12 @@ namespace Brilator.Painter.UI.WPFCtrl
                     MinFlow.Value = paintBrushes[9].MinFlowPercent * 100.0f;
                     paintBrush = paintBrushes[9];
                     break;
-                case "DigitalAirbrush":
+                case "FineSprayAirbrush":
                     MinSize.Value = paintBrushes[6].MinSizePercent * 100.0f;
                     MinFlow.Value = paintBrushes[6].MinFlowPercent * 100.0f;
                     paintBrush = paintBrushes[6];
                     break;
-                case "FineSprayAirbrush":
+                case "DigitalAirbrush":
                     MinSize.Value = paintBrushes[7].MinSizePercent * 100.0f;
                     MinFlow.Value = paintBrushes[7].MinFlowPercent * 100.0f;
                     paintBrush = paintBrushes[7];

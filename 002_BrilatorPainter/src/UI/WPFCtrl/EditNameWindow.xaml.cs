@@ -5,19 +5,12 @@ using System.Windows.Controls;
 using System.Drawing.Imaging;
 
 using Brilator;
-using Brilator.Utility;
 using Brilator.Painter;
-using Brilator.Painter.Networks;
-using Brilator.Painter.Renders;
-using Brilator.Painter.Layers;
 using Brilator.Painter.Painting;
-using Brilator.Painter.Selections;
 using Brilator.Painter.UI.WPFCtrl;
 using CommonLib;
-using CommonLib.Security.Principal;
 
 using MyLib;
-using MyLib.Plugin;
 
 namespace Brilator.Painter.UI.WPFCtrl
 {

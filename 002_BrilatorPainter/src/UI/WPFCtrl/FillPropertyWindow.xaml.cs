@@ -9,19 +9,12 @@ using System.Windows.Input;
 using System.Drawing.Imaging;
 
 using Brilator;
-using Brilator.Utility;
 using Brilator.Painter;
-using Brilator.Painter.Networks;
-using Brilator.Painter.Renders;
-using Brilator.Painter.Layers;
 using Brilator.Painter.Painting;
-using Brilator.Painter.Selections;
 using Brilator.Painter.UI.WPFCtrl;
 using CommonLib;
-using CommonLib.Security.Principal;
 
 using MyLib;
-using MyLib.Plugin;
 
 namespace Brilator.Painter.UI.WPFCtrl
 {
@@ -210,7 +203,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                 CheckText(ToleranceText);
                 BindingExpression be = ToleranceText.GetBindingExpression(TextBox.TextProperty);
                 // TextBox.Text pushes to its source on lost focus by default, so the commit is
-                // made explicitly here. The slider's range clamps the value, e.g. 300 becomes 255.
+                // made explicitly here. The slider's range clamps the value, e.g. 300 becomes 100.
                 be.UpdateSource();
             }
             // Moving focus to the window ends editing in the text box.

@@ -137,7 +137,7 @@ namespace Brilator.Painter.UI.WPFCtrl
         public MyLib.UI.UndoRecord HideSelectedLayer()
         {
             Brilator.Painter.Framework.Layer currentLayer = this.canvas.Document.SelectedLayer;
-            History.ChangeLayerUndoRecordWPF rec = new History.ChangeLayerUndoRecordWPF(this);
+            History.ChangeLayerUndoRecord rec = new History.ChangeLayerUndoRecord(this);
             currentLayer.Visible = !currentLayer.Visible;
             canvas.Workspace.InvalidateAll();
             return rec;
@@ -513,9 +513,9 @@ namespace Brilator.Painter.UI.WPFCtrl
                 g.DrawImage(bitMap, startPoint.X, startPoint.Y);
                 // While the move tool holds floating content, that content is drawn too, so the
                 // thumbnail shows it before it is committed.
-                if (canvas.CurrentTool is Tools.MoveTool)
+                if (canvas.CurrentTool is Tools.MoveToolV2)
                 {
-                    Tools.MoveTool movetool = (Tools.MoveTool)canvas.CurrentTool;
+                    Tools.MoveToolV2 movetool = (Tools.MoveToolV2)canvas.CurrentTool;
                     if (movetool.ContentBmp != null)
                         g.DrawImage(movetool.ContentBmp, movetool.bounds.Location);
                 }
@@ -684,7 +684,7 @@ namespace Brilator.Painter.UI.WPFCtrl
             // in one step.
             if (!(this.canvas.UndoManager.LastUndo is History.ChangeLayerUndoRecord))
             {
-                History.ChangeLayerUndoRecordWPF rec = new History.ChangeLayerUndoRecordWPF(this);
+                History.ChangeLayerUndoRecord rec = new History.ChangeLayerUndoRecord(this);
                 canvas.UndoManager.AddRecord(rec);
             }
             currentLayer.Visible = !currentLayer.Visible;
@@ -986,7 +986,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                     // instead of adding a new one.
                     if (!(this.canvas.UndoManager.LastUndo is History.ChangeLayerUndoRecord))
                     {
-                        History.ChangeLayerUndoRecordWPF rec = new History.ChangeLayerUndoRecordWPF(this);
+                        History.ChangeLayerUndoRecord rec = new History.ChangeLayerUndoRecord(this);
                         canvas.UndoManager.AddRecord(rec);
                     }
                     this.canvas.Document.SelectedIndex = indexCanvas;
@@ -1115,7 +1115,8 @@ namespace Brilator.Painter.UI.WPFCtrl
 
         /// <summary>
         /// Keys pressed in this floating window are passed to the owning MainForm so its shortcuts
-        /// still work. Only one modifier is taken, with Ctrl first, then Alt, then Shift. Keys not
+        /// still work. Only one modifier is taken, with Ctrl first, then Alt, then Shift, except that
+        /// Ctrl+Shift is passed as Control, ShiftKey and the key. Keys not
         /// listed are passed as None, and the event is always marked handled.
         /// </summary>
         private void layerWarp_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -1247,7 +1248,10 @@ namespace Brilator.Painter.UI.WPFCtrl
             // null.
             WindowInteropHelper wnd = new WindowInteropHelper(this);
             MainForm o = System.Windows.Forms.Control.FromHandle(wnd.Owner) as MainForm;
-            o.ProcessKeyDown(preKeys, keys);
+            if (preKeys == System.Windows.Forms.Keys.Control && keys != System.Windows.Forms.Keys.None && (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)))
+                o.ProcessKeyDown(preKeys, System.Windows.Forms.Keys.ShiftKey, keys);
+            else
+                o.ProcessKeyDown(preKeys, keys);
 
             e.Handled = true;
         }

@@ -68,7 +68,7 @@ namespace Brilator.Painter.UI.WPFCtrl
         {
 
             // Only one modifier is reported, checked in the order Ctrl, then Alt, then Shift. With
-            // Ctrl+Shift held, only Control is sent.
+            // Ctrl+Shift held, Control is sent with ShiftKey and the key, as MainForm's own keys are.
             Keys key1 = Keys.None;
             Keys key2 = Keys.None;
             if ((Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
@@ -217,7 +217,10 @@ namespace Brilator.Painter.UI.WPFCtrl
             WindowInteropHelper helper = new WindowInteropHelper(this);
             MainForm form = System.Windows.Forms.Control.FromHandle(helper.Owner) as MainForm;
 
-            form.ProcessKeyDown(key1, key2, new Keys[] { });
+            if (key1 == Keys.Control && key2 != Keys.None && (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)))
+                form.ProcessKeyDown(key1, Keys.ShiftKey, key2);
+            else
+                form.ProcessKeyDown(key1, key2, new Keys[] { });
             // The key is marked handled even when key2 is None, so the WPF menu never acts on
             // these presses itself.
             e.Handled = true;
@@ -505,6 +508,16 @@ namespace Brilator.Painter.UI.WPFCtrl
         }
 
        
+        /// <summary>
+        /// Turns OpenCL on or off with the item's check, but only while the item is enabled, i.e.
+        /// while MainForm.InitOpenCL found OpenCL usable.
+        /// </summary>
+        private void IsCanUseOCL_Click(object sender, RoutedEventArgs e)
+        {
+            if (IsCanUseOCL.IsEnabled)
+                MyLib.Pix32.Filter.Is_Use_Ocl = IsCanUseOCL.IsChecked;
+        }
+
         /// <summary>
         /// Each time this window gains focus, it asks the owner MainForm to show the selection
         /// again. The owner must be a MainForm.

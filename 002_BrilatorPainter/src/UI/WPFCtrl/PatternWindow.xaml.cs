@@ -243,7 +243,7 @@ namespace Brilator.Painter.UI.WPFCtrl
         {
             var tempLabel = new RadioButton();
             tempLabel.Content = tempKey;
-            tempLabel.Style = this.Resources["PatternLabel"] as Style;
+            tempLabel.Style = this.Resources["PatternLabel"] as System.Windows.Style;
             tempLabel.Margin = new System.Windows.Thickness(2);
             tempLabel.Padding = new System.Windows.Thickness(2);
             tempLabel.Checked += new RoutedEventHandler(tempLabel_Checked);
