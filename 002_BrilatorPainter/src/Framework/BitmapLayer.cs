@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
 using MyLib.Pix32;
 
 namespace Brilator.Painter.Framework
@@ -20,7 +21,8 @@ namespace Brilator.Painter.Framework
         public BitmapLayer(Document document, bool isOpaqueLayer)
             : base(document, isOpaqueLayer)
         {
-            Size size = GetDocumentSize();
+            // A layer built for a snapshot may have no document; its pixels come from Assign.
+            Size size = document != null ? GetDocumentSize() : Size.Empty;
             surface = new MemorySurface(size);
             if (isOpaqueLayer)
             {
@@ -29,10 +31,14 @@ namespace Brilator.Painter.Framework
             AllSize = size;
         }
 
+        /// <summary>
+        /// Only called with a document. Kept out of line so that code running without a document
+        /// never loads the Document type (whose panel fields need WPF).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private Size GetDocumentSize()
         {
-            // A layer built for a snapshot may have no document; its pixels come from Assign.
-            return Document != null ? Document.Size : Size.Empty;
+            return Document.Size;
         }
 
         public MemorySurface Surface
@@ -88,14 +94,8 @@ namespace Brilator.Painter.Framework
             using (MemorySurface old = surface)
             {
                 surface = null;
-                if (area.IsEmpty)
-                {
-                    PlaceOnDocument(old.SubSurface(Rectangle.Empty), Location, GetDocumentSize());
-                }
-                else
-                {
-                    PlaceOnDocument(old.SubSurface(area), Location + (Size)area.Location, GetDocumentSize());
-                }
+                // An empty layer (area of size 0) just gets the document's extent back.
+                PlaceOnDocument(old.SubSurface(area), Location + (Size)area.Location, GetDocumentSize());
             }
         }
 
@@ -111,7 +111,6 @@ namespace Brilator.Painter.Framework
                 extent = Rectangle.Union(extent, new Rectangle(location, src.Size));
             }
             MemorySurface full = new MemorySurface(extent.Size);
-            full.Fill(Pixel.Empty);
             full.CopyFrom(src, new Point(location.X - extent.X, location.Y - extent.Y));
             SetSurface(full);
             ZeroPoint = new Point(-extent.X, -extent.Y);
@@ -157,7 +156,10 @@ namespace Brilator.Painter.Framework
                 return;
             }
             MemorySurface full = new MemorySurface(target);
-            full.Fill(IsOpaqueLayer ? Pixel.White : Pixel.Empty);
+            if (IsOpaqueLayer)
+            {
+                full.Fill(Pixel.White);
+            }
             full.CopyFrom(surface, StartPoint);
             SetSurface(full);
             AllSize = target;
