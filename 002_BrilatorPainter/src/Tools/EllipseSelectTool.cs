@@ -156,7 +156,7 @@ namespace Brilator.Painter.Tools
                     mx.Reset();
                     // Rotates about the press point so the anchored corner stays under the cursor.
                     mx.RotateAt(rotDegree, mouseDownPoint);
-                    selectedPath.AddEllipse(rect);
+                    AddShape(selectedPath, rect);
                     selectedPath.Transform(mx);
                     Rectangle rectRepaint = Rectangle.Ceiling(selectedPath.GetBounds());
                     rectRepaint.Intersect(Workspace.WorkSurface.Bounds);
@@ -269,6 +269,14 @@ namespace Brilator.Painter.Tools
                 Workspace.UndoRedoSelection(_oldAllSelectedPath, _oldSrcMask, _oldAllDeltaX, _oldAllDeltaY);
             }
             Workspace.Update();
+        }
+
+        /// <summary>
+        /// Adds the dragged shape to the selection path.
+        /// </summary>
+        protected virtual void AddShape(GraphicsPath path, Rectangle rect)
+        {
+            path.AddEllipse(rect);
         }
     }
 }
