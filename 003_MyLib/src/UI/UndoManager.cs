@@ -111,12 +111,7 @@ namespace MyLib.UI
 
 		public void Clear()
 		{
-			foreach (UndoRecord record in records)
-			{
-				record.Dispose();
-			}
-			records.Clear();
-			position = 0;
+			Dispose();
 			OnChanged();
 		}
 
