@@ -19,7 +19,7 @@ namespace PainterTests
             return s;
         }
 
-        static void Same(Pixel expected, Pixel actual)
+        internal static void Same(Pixel expected, Pixel actual)
         {
             Assert.Equal(expected.Argb.ToString("X8"), actual.Argb.ToString("X8"));
         }

@@ -6,6 +6,7 @@ using Brilator.Painter.Painting;
 using Brilator.Painter.Storage;
 using MyLib.Pix32;
 using Xunit;
+using static PainterTests.MyLibTests;
 
 namespace PainterTests
 {
@@ -55,11 +56,6 @@ namespace PainterTests
             var s = new MemorySurface(w, h);
             s.Fill(p);
             return s;
-        }
-
-        static void Same(Pixel expected, Pixel actual)
-        {
-            Assert.Equal(expected.Argb.ToString("X8"), actual.Argb.ToString("X8"));
         }
 
         [Fact]
