@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 
-using DRectangle = System.Drawing.RectangleF;
-
 namespace Brilator.Painter.UI.WPFCtrl
 {
     /// <summary>
@@ -16,28 +14,7 @@ namespace Brilator.Painter.UI.WPFCtrl
 
         public System.Drawing.Region ColorPickerRegion
         {
-            get
-            {
-                System.Drawing.Region reg = new System.Drawing.Region();
-                reg.MakeEmpty();
-                // A scale other than 1 on the collapsed button means the full panel is showing.
-                // The 15 matches the Grid margin in the XAML; DPI / 96 turns WPF units into pixels.
-                if (NormalColorPicker.RenderTransform.Value.M11 != 1)
-                {
-                    reg.Union(new DRectangle((float)(this.Left + 15) * MainForm.DPI / 96,
-                        (float)(this.Top + 15) * MainForm.DPI / 96,
-                        (float)(this.AllColorPicker.ActualWidth) * MainForm.DPI / 96,
-                        (float)(this.AllColorPicker.ActualHeight) * MainForm.DPI / 96));
-                }
-                else
-                {
-                    reg.Union(new DRectangle((float)(this.Left + 15) * MainForm.DPI / 96,
-                        (float)(this.Top + 15) * MainForm.DPI / 96,
-                        (float)(this.NormalColorPicker.ActualWidth) * MainForm.DPI / 96,
-                        (float)(this.NormalColorPicker.ActualHeight) * MainForm.DPI / 96));
-                }
-                return reg;
-            }
+            get { return PanelRegion.Of(this, NormalColorPicker, AllColorPicker); }
         }
 
         /// <summary>
@@ -52,8 +29,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                 // Setting the picker's colour does not raise its ColorChanged, so the workspace is
                 // updated here.
                 ColorPicker.SelectedColor = value;
-                if (canvas != null)
-                    canvas.Workspace.Color = System.Drawing.Color.FromArgb(value.A, value.R, value.G, value.B);
+                SetWorkspaceColor(value);
             }
         }
 
@@ -75,11 +51,13 @@ namespace Brilator.Painter.UI.WPFCtrl
 
         private void ColorPicker_ColorChanged(object sender, EventArgs e)
         {
+            SetWorkspaceColor(ColorPicker.SelectedColor);
+        }
+
+        private void SetWorkspaceColor(System.Windows.Media.Color color)
+        {
             if (canvas != null)
-            {
-                System.Windows.Media.Color color = ColorPicker.SelectedColor;
                 canvas.Workspace.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
-            }
         }
     }
 }

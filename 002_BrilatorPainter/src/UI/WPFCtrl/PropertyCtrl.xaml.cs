@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Brilator.Painter.Painting;
 using Brilator.Painter.Tools;
 
-using DRectangle = System.Drawing.RectangleF;
 
 namespace Brilator.Painter.UI.WPFCtrl
 {
@@ -72,28 +71,7 @@ namespace Brilator.Painter.UI.WPFCtrl
 
         public System.Drawing.Region PropertyRegion
         {
-            get
-            {
-                System.Drawing.Region reg = new System.Drawing.Region();
-                reg.MakeEmpty();
-                // A scale other than 1 on the collapsed button means the full panel is showing.
-                // The 15 matches the Grid margin in the XAML; DPI / 96 turns WPF units into pixels.
-                if (NormalProperty.RenderTransform.Value.M11 != 1)
-                {
-                    reg.Union(new DRectangle((float)(this.Left + 15) * MainForm.DPI / 96,
-                        (float)(this.Top + 15) * MainForm.DPI / 96,
-                        (float)(this.PropertyPanel.ActualWidth) * MainForm.DPI / 96,
-                        (float)(this.PropertyPanel.ActualHeight) * MainForm.DPI / 96));
-                }
-                else
-                {
-                    reg.Union(new DRectangle((float)(this.Left + 15) * MainForm.DPI / 96,
-                        (float)(this.Top + 15) * MainForm.DPI / 96,
-                        (float)(this.NormalProperty.ActualWidth) * MainForm.DPI / 96,
-                        (float)(this.NormalProperty.ActualHeight) * MainForm.DPI / 96));
-                }
-                return reg;
-            }
+            get { return PanelRegion.Of(this, NormalProperty, PropertyPanel); }
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Brilator.Painter.Painting;
 
-using DRectangle = System.Drawing.RectangleF;
 
 namespace Brilator.Painter.UI.WPFCtrl
 {
@@ -18,28 +17,7 @@ namespace Brilator.Painter.UI.WPFCtrl
         /// </summary>
         public System.Drawing.Region ToolBoxRegion
         {
-            get
-            {
-                System.Drawing.Region reg = new System.Drawing.Region();
-                reg.MakeEmpty();
-                // A scale other than 1 on the collapsed button means the full panel is showing.
-                // The 15 matches the Grid margin in the XAML; DPI / 96 turns WPF units into pixels.
-                if (NormalToolBox.RenderTransform.Value.M11 != 1)
-                {
-                    reg.Union(new DRectangle((float)(this.Left + 15) * MainForm.DPI / 96,
-                        (float)(this.Top + 15) * MainForm.DPI / 96,
-                        (float)(this.ToolBoxPanel.ActualWidth) * MainForm.DPI / 96,
-                        (float)(this.ToolBoxPanel.ActualHeight) * MainForm.DPI / 96));
-                }
-                else
-                {
-                    reg.Union(new DRectangle((float)(this.Left + 15) * MainForm.DPI / 96,
-                        (float)(this.Top + 15) * MainForm.DPI / 96,
-                        (float)(this.NormalToolBox.ActualWidth) * MainForm.DPI / 96,
-                        (float)(this.NormalToolBox.ActualHeight) * MainForm.DPI / 96));
-                }
-                return reg;
-            }
+            get { return PanelRegion.Of(this, NormalToolBox, ToolBoxPanel); }
         }
 
         /// <summary>
