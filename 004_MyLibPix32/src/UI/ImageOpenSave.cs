@@ -162,8 +162,7 @@ namespace MyLib.Pix32.UI
 
         static void ShowError(IWin32Window owner, string what, Exception e)
         {
-            MessageBox.Show(owner, what + "\n" + e.Message, Resources.MessageBoxTitle,
-                MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MyLib.UI.ErrorBox.Show(owner, what + "\n" + e.Message);
         }
     }
 }
