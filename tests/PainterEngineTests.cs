@@ -235,6 +235,31 @@ namespace PainterTests
             }
         }
 
+        [Fact]
+        public void DirtyRectangle_CoversTheStrokeAndStaysWithinItsDabs()
+        {
+            using (var painter = new PainterBase())
+            using (var canvas = new MemorySurface(200, 100))
+            {
+                // The areas PaintbrushManager touches after each StrokePoint and after EndStroke.
+                painter.CanvasSurface = canvas;
+                painter.OriginalSurface = canvas;
+                painter.Paintbrush = Brush(BrushDabType.Basic, BrushTipType.Flat, 10, 1f);
+                painter.BeginStroke();
+                painter.StrokePoint(67, 34, 1f);
+                Rectangle dirty = painter.DirtyRectangle;
+                painter.StrokePoint(70, 35, 1f);
+                dirty = Rectangle.Union(dirty, painter.DirtyRectangle);
+                painter.EndStroke();
+                dirty = Rectangle.Union(dirty, painter.DirtyRectangle);
+
+                Rectangle dabs = SurfaceHelper.FindNonemptyArea(canvas, Pixel.Empty);
+                Assert.True(dirty.Contains(dabs), dirty + " misses " + dabs);
+                dabs.Inflate(2, 2);
+                Assert.True(dabs.Contains(dirty), dirty + " reaches past " + dabs);
+            }
+        }
+
         // A layer whose 40x30 extent holds a red 4x3 block at (20, 10), with the document origin
         // at (5, 5) inside it (as after moving the layer 5 pixels up and left).
         static BitmapLayer MovedLayer()

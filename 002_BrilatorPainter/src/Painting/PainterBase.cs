@@ -377,15 +377,14 @@ namespace Brilator.Painter.Painting
             // Size 20 with Shatter 0.5 gives ceil(15) + 1 = 16.
             float r = (float)Math.Ceiling(brush.Size / 2 * (1 + brush.Shatter)) + 1;
 
-            // Rectangle takes a width and height here, but the third and fourth arguments are
-            // computed as right and bottom edges clamped to the canvas.
-            dirtyRect = new Rectangle(
+            // The edges are clamped to the canvas.
+            dirtyRect = Rectangle.FromLTRB(
                     Math.Max((int)Math.Floor(Math.Min(tempPoint[0].x, tempPoint[2].x) - r), 0),
                     Math.Max((int)Math.Floor(Math.Min(tempPoint[0].y, tempPoint[2].y) - r), 0),
                     Math.Min((int)Math.Floor(Math.Max(tempPoint[0].x, tempPoint[2].x) + r), canvasSurface.Width),
                     Math.Min((int)Math.Floor(Math.Max(tempPoint[0].y, tempPoint[2].y) + r), canvasSurface.Height));
 
-            dirtyRect = Rectangle.Union(dirtyRect, new Rectangle(
+            dirtyRect = Rectangle.Union(dirtyRect, Rectangle.FromLTRB(
                     Math.Max((int)Math.Floor(Math.Min(tempPoint[1].x, tempPoint[2].x) - r), 0),
                     Math.Max((int)Math.Floor(Math.Min(tempPoint[1].y, tempPoint[2].y) - r), 0),
                     Math.Min((int)Math.Floor(Math.Max(tempPoint[1].x, tempPoint[2].x) + r), canvasSurface.Width),
