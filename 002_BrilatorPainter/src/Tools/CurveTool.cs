@@ -578,10 +578,9 @@ namespace Brilator.Painter.Tools
                     }
                     else
                     {
-                        // A click only adds an anchor when both its X and its Y differ from the
-                        // current anchor; a click that shares either coordinate adds nothing, and
-                        // the drag then reshapes the handles of the existing anchor.
-                        if (target.BezierPoint.X != penState.LocationPoint.X && target.BezierPoint.Y != penState.LocationPoint.Y)
+                        // A click on the current anchor itself adds nothing, and the drag then
+                        // reshapes the handles of the existing anchor.
+                        if (target.BezierPoint.X != penState.LocationPoint.X || target.BezierPoint.Y != penState.LocationPoint.Y)
                         {
                             lastPoint = new AnchorPoint(target.BezierPoint, target.ControlPoint1, target.ControlPoint2);
                             target = new AnchorPoint(penState.LocationPoint, penState.LocationPoint, penState.LocationPoint);
