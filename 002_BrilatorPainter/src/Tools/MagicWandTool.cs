@@ -101,10 +101,9 @@ namespace Brilator.Painter.Tools
 					this.isMoveMode = (Workspace.Selection.IsInside(penState) && !Workspace.Selection.IsAdd && !Workspace.Selection.IsSubstract && !Workspace.Selection.IsXOR);
 
 
-					// The bounds test is strict, so a click on row 0, column 0 or outside the
-					// canvas selects nothing but still sets isPenDown, letting the release record
-					// an undo step.
-					if (!this.isMoveMode && penState.X > 0f && penState.Y > 0f && penState.X < (float)Workspace.Canvas.PaintWindow.CanvasSurface.Width && penState.Y < (float)Workspace.Canvas.PaintWindow.CanvasSurface.Height)
+					// A click outside the canvas selects nothing but still sets isPenDown,
+					// letting the release record an undo step.
+					if (!this.isMoveMode && penState.X >= 0f && penState.Y >= 0f && penState.X < (float)Workspace.Canvas.PaintWindow.CanvasSurface.Width && penState.Y < (float)Workspace.Canvas.PaintWindow.CanvasSurface.Height)
 					{
 						if (!Workspace.Selection.IsEmpty)
 						{
