@@ -1776,7 +1776,7 @@ namespace Brilator.Painter.UI
 
                 workspace.BeginEdit();
                 workspace.Invalidate(workspace.Selection.Bounds);
-                workspace.Touch(bounds);
+                workspace.Touch(workspace.Selection.Bounds);
                 workspace.EndEdit(true);
 
                 (canvas.CurrentTool as MoveToolV2).OnActivate();
@@ -1814,6 +1814,7 @@ namespace Brilator.Painter.UI
                 if (workspace.Selection.IsEmpty)
                 {
                     effect.Apply(workspace.OriginalSurface, Point.Empty, workspace.WorkSurface, bounds);
+                    bounds.Location -= (Size)canvas.Document.SelectedLayer.ZeroPoint;
                     workspace.Touch(bounds);
                 }
                 else
@@ -1840,7 +1841,7 @@ namespace Brilator.Painter.UI
                     workspace.Invalidate(workspace.WorkSurface.Bounds);
                     workspace.Update();
                     effect.Apply(workspace.OriginalSurface, Point.Empty, workspace.WorkSurface, workspace.WorkSurface.Bounds);
-                    workspace.Touch(workspace.WorkSurface.Bounds);
+                    workspace.Touch(new Rectangle(Point.Empty - (Size)canvas.Document.SelectedLayer.ZeroPoint, workspace.WorkSurface.Size));
                 }
                 workspace.EndEdit();
                 if (canvas.CurrentTool is MoveToolV2)
