@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.CompilerServices;
 using MyLib.Pix32;
 
 namespace Brilator.Painter.Framework
@@ -49,7 +50,14 @@ namespace Brilator.Painter.Framework
         public bool Visible
         {
             get { return visible; }
-            set { visible = value; }
+            set
+            {
+                visible = value;
+                if (document != null)
+                {
+                    Invalidate(true);
+                }
+            }
         }
 
         public bool IsStencil
@@ -79,13 +87,42 @@ namespace Brilator.Painter.Framework
         public float Opacity
         {
             get { return blendFilter.SourceLayerAlpha; }
-            set { blendFilter.SourceLayerAlpha = value; }
+            set
+            {
+                blendFilter.SourceLayerAlpha = value;
+                if (document != null)
+                {
+                    Invalidate(false);
+                }
+            }
         }
 
         public BlendMode BlendMode
         {
             get { return blendFilter.BlendMode; }
-            set { blendFilter.BlendMode = value; }
+            set
+            {
+                blendFilter.BlendMode = value;
+                if (document != null)
+                {
+                    Invalidate(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Marks the layer's area for the next Workspace.Update; showing or hiding the selected
+        /// layer also sets whether the workspace may edit it. Kept out of line (like
+        /// BitmapLayer.GetDocumentSize) so a layer without a document never loads Document.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Invalidate(bool visibleChanged)
+        {
+            document.Workspace.Invalidate(Bounds);
+            if (visibleChanged && document.SelectedLayer == this)
+            {
+                document.Workspace.Editable = visible;
+            }
         }
 
         /// <summary>
