@@ -113,8 +113,7 @@ namespace Brilator.Painter.History
             {
                 bounds = bounds.IsEmpty ? workspace.Selection.Bounds : Rectangle.Union(workspace.Selection.Bounds, bounds);
             }
-            if (bounds.IsEmpty)
-                throw new InvalidOperationException("Touched rectangle is empty. No edit is made yet.");
+            // A deselect leaves bounds empty: then no pixels are saved, only the old mask and paths.
 
             Point location = new Point(-bounds.X, -bounds.Y);
             savedSurface = new MemorySurface(bounds.Size);
