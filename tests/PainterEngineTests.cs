@@ -329,6 +329,44 @@ namespace PainterTests
             layer.Dispose();
         }
 
+        // J50 then J59: Document.ResizeCanvas crops 10 off the left and top of the selected layer,
+        // then grows the canvas 10 on the right and bottom. Document (12, 12) must end at (2, 2).
+        [Fact]
+        public void BitmapLayer_CropThenGrow_KeepsPixelsOnTheDocument()
+        {
+            var layer = new BitmapLayer(null, false);
+            using (var s = new MemorySurface(30, 30))
+            {
+                s[12, 12] = Red;
+                layer.Assign(s, Point.Empty);
+            }
+
+            layer.ZeroPoint = new Point(10, 10);
+            layer.Location += new Size(-10, -10);
+            layer.StartPoint += new Size(-10, -10);
+            layer.Expand();
+            layer.AllSize = new Size(40, 40);
+            layer.Expand();
+            layer.OnDocumentResize();
+
+            using (var doc = new MemorySurface(30, 30))
+            {
+                layer.Draw(doc, doc.Bounds);
+                Same(Red, doc[2, 2]);
+            }
+            layer.Dispose();
+        }
+
+        // J57: LayerPropertyUndoRecord invalidates the Bounds of a layer that a whole-document
+        // undo has replaced and disposed.
+        [Fact]
+        public void BitmapLayer_Disposed_StillAnswersBounds()
+        {
+            BitmapLayer layer = MovedLayer();
+            layer.Dispose();
+            Assert.Equal(Size.Empty, layer.Bounds.Size);
+        }
+
         static T RoundTrip<T>(T snapshot)
         {
             // Document.Save/Load write the snapshots with a BinaryFormatter.

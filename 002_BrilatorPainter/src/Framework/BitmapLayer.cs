@@ -48,7 +48,8 @@ namespace Brilator.Painter.Framework
 
         public override Size Size
         {
-            get { return surface.Size; }
+            // A disposed layer (one a whole-document undo replaced) has no pixels left.
+            get { return surface != null ? surface.Size : Size.Empty; }
         }
 
         /// <summary>
@@ -153,6 +154,9 @@ namespace Brilator.Painter.Framework
             Size target = IsOpaqueLayer && Document != null ? GetDocumentSize() : AllSize;
             if (surface.Size == target)
             {
+                // Already full: only the placement is brought back, e.g. after a crop moved it.
+                StartPoint = Point.Empty;
+                Location = new Point(-ZeroPoint.X, -ZeroPoint.Y);
                 return;
             }
             MemorySurface full = new MemorySurface(target);
