@@ -6,7 +6,8 @@ namespace MyLib.Pix32
 {
 	/// <summary>
 	/// A surface that owns its pixels: unmanaged memory, rows packed (Stride == Width), cleared to
-	/// Pixel.Empty. Dispose frees the memory; Scan0 is not valid afterwards.
+	/// Pixel.Empty. Only Dispose frees the memory (there is no finalizer, so a wrapper bitmap of a
+	/// surface nothing else holds stays valid); Scan0 is not valid afterwards.
 	/// </summary>
 	public class MemorySurface : Surface, IDisposable, ICloneable
 	{
@@ -60,15 +61,9 @@ namespace MyLib.Pix32
 			return new MemorySurface(newSize);
 		}
 
-		~MemorySurface()
-		{
-			Free();
-		}
-
 		public override void Dispose()
 		{
 			Free();
-			GC.SuppressFinalize(this);
 		}
 
 		unsafe void Free()
