@@ -694,11 +694,11 @@ namespace Brilator.Painter.Framework
             location.Y = Math.Max(location.Y - surface.Height / 2, 0);
 
             Rectangle bounds = new Rectangle(location, surface.Size);
-            // The selected layer grows to the image size when the image is larger than the work
-            // surface.
+            // The selected layer grows to cover both the image and the document when the image is
+            // larger than the work surface.
             if (surface.Size.Width > this.Workspace.WorkSurface.Size.Width || surface.Size.Height > this.Workspace.WorkSurface.Size.Height)
             {
-                this.Workspace.Canvas.Document.SelectedLayer.ResizeImage(surface.Size.Width, surface.Size.Height);
+                this.Workspace.Canvas.Document.SelectedLayer.ResizeImage(Math.Max(surface.Size.Width, document.Width), Math.Max(surface.Size.Height, document.Height));
                 if (this.Workspace.WorkSurface != null)
                     this.Workspace.Restore();
             }
