@@ -204,6 +204,29 @@ namespace PainterTests
         }
 
         [Fact]
+        public void CloneBrush_CopiesFromTheReferencePointOffset()
+        {
+            using (var painter = new PainterBase())
+            using (var canvas = new MemorySurface(60, 40))
+            using (var original = Filled(60, 40, Red))
+            {
+                // Source: blue left of x = 30, red from x = 30; the stroke runs over the red part.
+                original.Fill(Blue, new Rectangle(0, 0, 30, 40));
+                painter.ReferencePoint = new Point(10, 20);
+                painter.CanvasSurface = canvas;
+                painter.OriginalSurface = original;
+                painter.Paintbrush = Brush(BrushDabType.Clone, BrushTipType.Flat, 8, 1f);
+                painter.BeginStroke();
+                painter.StrokePoint(40, 20, 1f);
+                painter.StrokePoint(50, 20, 1f);
+                painter.EndStroke();
+
+                Same(Blue, canvas[45, 20]);          // copied from (15, 20), 30 pixels left
+                Same(Pixel.Empty, canvas[45, 10]);
+            }
+        }
+
+        [Fact]
         public void SelectionMask_LimitsPaintAndInverseSwapsTheSelectedSide()
         {
             using (var painter = new PainterBase())

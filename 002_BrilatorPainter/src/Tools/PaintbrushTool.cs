@@ -1,7 +1,10 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
+using CommonLib.UI;
 using Brilator.Painter.Framework;
 using Brilator.Painter.Painting;
+using Brilator.Painter.Properties;
 using Brilator.Painter.UI.WPFCtrl;
 
 namespace Brilator.Painter.Tools
@@ -29,6 +32,22 @@ namespace Brilator.Painter.Tools
         {
             if (e.Button == MouseButtons.Left && Workspace.CheckEditable())
             {
+                // A clone brush takes its source from an Alt+click, in layer coordinates as
+                // StrokePoint takes the pen; (-1000,-1000) is PainterBase's value until then.
+                if (paintbrushManager.CurrentPaintbrush.ShowsReferencePoint)
+                {
+                    if ((Control.ModifierKeys & Keys.Alt) != 0)
+                    {
+                        Point zero = Canvas.Document.SelectedLayer.ZeroPoint;
+                        paintbrushManager.Painter.ReferencePoint = new Point((int)(penState.X + zero.X), (int)(penState.Y + zero.Y));
+                        return;
+                    }
+                    if (paintbrushManager.Painter.ReferencePoint == new Point(-1000, -1000))
+                    {
+                        MessageWindow.Show(Resources.NoSourcePoint, Resources.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        return;
+                    }
+                }
                 isPenDown = true;
                 Workspace.BeginEdit();
                 paintbrushManager.BeginStroke(Workspace);
