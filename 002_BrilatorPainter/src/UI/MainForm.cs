@@ -233,6 +233,11 @@ namespace Brilator.Painter.UI
             ElementHost.EnableModelessKeyboardInterop(propertyCtrl);
             ElementHost.EnableModelessKeyboardInterop(colorPickerCtrl);
             ElementHost.EnableModelessKeyboardInterop(patternWindow);
+            // The tool box, tool options and colour windows pass their keys on through the menu
+            // window's handler, as the other floating windows do through their own.
+            toolBoxCtrl.PreviewKeyDown += mainMenuCtrl.menuWrap_PreviewKeyDown;
+            propertyCtrl.PreviewKeyDown += mainMenuCtrl.menuWrap_PreviewKeyDown;
+            colorPickerCtrl.PreviewKeyDown += mainMenuCtrl.menuWrap_PreviewKeyDown;
             //通过设置窗口样式，使系统标题栏的右键菜单可以用
             EnableTaskBarMenu();
             //控制显示开放型OpenCL情况，取决于是否支持和相关init函数是否正确（有时会死）

@@ -62,9 +62,10 @@ namespace Brilator.Painter.UI.WPFCtrl
 
         /// <summary>
         /// Turns the WPF key press into WinForms Keys and hands it to the owner MainForm, so
-        /// shortcuts still work while this menu window has focus.
+        /// shortcuts still work while this menu window has focus. MainForm also hooks it to the
+        /// tool box, tool options and colour windows, which share this owner.
         /// </summary>
-        private void menuWrap_PreviewKeyDown(object sender, KeyEventArgs e)
+        internal void menuWrap_PreviewKeyDown(object sender, KeyEventArgs e)
         {
 
             // Only one modifier is reported, checked in the order Ctrl, then Alt, then Shift. With
