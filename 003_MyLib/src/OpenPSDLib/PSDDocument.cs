@@ -11,9 +11,10 @@ namespace MyLib.OpenPSDLib.Photoshop
 	/// <summary>
 	/// Reads the layers of an 8-bit RGB PSD file (with or without a transparency channel) in the
 	/// section order the format defines: header, colour mode data, image resources, then the
-	/// layer and mask info. The merged image after it is not read. All multi-byte integers are
-	/// big-endian. A file that is cut short throws EndOfStreamException; a file of another kind
-	/// throws InvalidDataException or NotSupportedException. Either way nothing is returned.
+	/// layer and mask info. The merged image after it is read, as the one layer, only when no layer
+	/// has pixels (a flat file). All multi-byte integers are big-endian. A file that is cut short
+	/// throws EndOfStreamException; a file of another kind throws InvalidDataException or
+	/// NotSupportedException. Either way nothing is returned.
 	/// </summary>
 	public class PSDDocument
 	{
@@ -24,6 +25,8 @@ namespace MyLib.OpenPSDLib.Photoshop
 		/// Keyed by the layer's index in the file, bottom layer first; Values keep that order.
 		/// </summary>
 		public Dictionary<int, PSDLayer> Layers { get; private set; }
+
+		private int channels;
 
 		public PSDDocument(string fileName)
 		{
@@ -37,7 +40,17 @@ namespace MyLib.OpenPSDLib.Photoshop
 				Skip(reader, ReadInt32(reader));
 				Skip(reader, ReadInt32(reader));
 
-				LoadLayerAndMaskInfo(reader);
+				int length = ReadInt32(reader);    // layer and mask info section
+				long imageStart = reader.BaseStream.Position + length;
+				if (length != 0)
+					LoadLayerAndMaskInfo(reader);
+
+				// A flat file (only a Background) keeps its pixels in the merged image alone.
+				if (Layers.Count == 0)
+				{
+					Skip(reader, imageStart - reader.BaseStream.Position);
+					LoadMergedImage(reader);
+				}
 			}
 		}
 
@@ -49,7 +62,7 @@ namespace MyLib.OpenPSDLib.Photoshop
 			if (ReadString(reader, 4) != "8BPS" || ReadInt16(reader) != 1)
 				throw new InvalidDataException("The file is not a PSD file.");
 			Skip(reader, 6);
-			short channels = ReadInt16(reader);
+			channels = ReadInt16(reader);
 			Rows = ReadInt32(reader);
 			Columns = ReadInt32(reader);
 			short depth = ReadInt16(reader);
@@ -61,8 +74,6 @@ namespace MyLib.OpenPSDLib.Photoshop
 
 		private void LoadLayerAndMaskInfo(BinaryReader reader)
 		{
-			if (ReadInt32(reader) == 0)    // section length
-				return;
 			if (ReadInt32(reader) == 0)    // layer info length
 				return;
 
@@ -125,38 +136,90 @@ namespace MyLib.OpenPSDLib.Photoshop
 				int height = layer.Rectangle.Height;
 				byte[][] planes = new byte[4][];    // A, R, G, B
 
+				// a record with an empty rectangle (group marker, empty layer) has no pixels: its
+				// channel data is only read past
+				bool empty = width == 0 || height == 0;
+
 				for (int c = 0; c < channelIds[i].Length; c++)
 				{
 					byte[] data = ReadBytes(reader, channelLengths[i][c]);
 					int id = channelIds[i][c];
 					// other ids (user mask -2, ...) are not part of the layer pixels
-					if (id >= -1 && id <= 2)
+					if (id >= -1 && id <= 2 && !empty)
 						planes[id + 1] = DecodeChannel(data, width, height);
 				}
+				if (empty)
+					continue;
 
 				if (planes[1] == null || planes[2] == null || planes[3] == null)
 					throw new InvalidDataException("The PSD layer has no RGB channels.");
 
-				// The pixels go straight into the locked bitmap bits, so no colour is rounded
-				// through a premultiplied copy where alpha is below 255.
-				Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-				using (BitmapSurface surface = BitmapSurface.LockBits(bitmap, ImageLockMode.WriteOnly))
-				{
-					int index = 0;
-					for (int y = 0; y < height; y++)
-					{
-						for (int x = 0; x < width; x++)
-						{
-							int a = planes[0] == null ? 255 : planes[0][index];
-							surface[x, y] = new Pixel(a, planes[1][index], planes[2][index], planes[3][index]);
-							index++;
-						}
-					}
-				}
-				layer.Bitmap = bitmap;
+				layer.Bitmap = ToBitmap(planes, width, height);
 
 				Layers.Add(i, layer);
 			}
+		}
+
+		/// <summary>
+		/// The merged image: the compression field, for RLE the row byte counts of all channels,
+		/// then the channels one after another: R, G, B and, from the 4th, the transparency. Each
+		/// channel is laid out again as a layer channel for DecodeChannel.
+		/// </summary>
+		private void LoadMergedImage(BinaryReader reader)
+		{
+			short compression = ReadInt16(reader);
+			int countsLength = compression == 1 ? Rows * 2 : 0;
+			byte[] counts = ReadBytes(reader, channels * countsLength);
+			byte[][] planes = new byte[4][];    // A, R, G, B
+
+			for (int c = 0; c < Math.Min(channels, 4); c++)
+			{
+				int length = Rows * Columns;
+				if (compression == 1)
+				{
+					length = 0;
+					for (int k = c * countsLength; k < (c + 1) * countsLength; k += 2)
+						length += (counts[k] << 8) | counts[k + 1];
+				}
+				byte[] data = new byte[2 + countsLength + length];
+				data[0] = (byte)(compression >> 8);
+				data[1] = (byte)compression;
+				Array.Copy(ReadBytes(reader, length), 0, data, 2 + countsLength, length);
+				// R, G, B, A go to planes 1, 2, 3, 0
+				planes[(c + 1) % 4] = DecodeChannel(data, Columns, Rows);
+			}
+
+			PSDLayer layer = new PSDLayer();
+			layer.Rectangle = new Rectangle(0, 0, Columns, Rows);
+			layer.Name = "Background";
+			layer.Opacity = 255;
+			layer.Visible = true;
+			layer.BlendModeKey = "norm";
+			layer.Bitmap = ToBitmap(planes, Columns, Rows);
+			Layers.Add(0, layer);
+		}
+
+		/// <summary>
+		/// The pixels go straight into the locked bitmap bits, so no colour is rounded through a
+		/// premultiplied copy where alpha is below 255. planes are A (null: opaque), R, G, B.
+		/// </summary>
+		private static Bitmap ToBitmap(byte[][] planes, int width, int height)
+		{
+			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+			using (BitmapSurface surface = BitmapSurface.LockBits(bitmap, ImageLockMode.WriteOnly))
+			{
+				int index = 0;
+				for (int y = 0; y < height; y++)
+				{
+					for (int x = 0; x < width; x++)
+					{
+						int a = planes[0] == null ? 255 : planes[0][index];
+						surface[x, y] = new Pixel(a, planes[1][index], planes[2][index], planes[3][index]);
+						index++;
+					}
+				}
+			}
+			return bitmap;
 		}
 
 		/// <summary>
