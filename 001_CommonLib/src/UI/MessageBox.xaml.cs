@@ -41,8 +41,8 @@ namespace CommonLib.UI
                     btn1.Tag = System.Windows.Forms.DialogResult.Abort;
                     btn2.Content = Properties.Resources.Retry;
                     btn2.Tag = System.Windows.Forms.DialogResult.Retry;
-                    btn3.Content = Properties.Resources.Cancel;
-                    btn3.Tag = System.Windows.Forms.DialogResult.Cancel;
+                    btn3.Content = Properties.Resources.Ignore;
+                    btn3.Tag = System.Windows.Forms.DialogResult.Ignore;
                     break;
                 case System.Windows.Forms.MessageBoxButtons.OK:
                     btn1.Content = Properties.Resources.OK;
