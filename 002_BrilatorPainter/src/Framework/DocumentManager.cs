@@ -210,9 +210,9 @@ namespace Brilator.Painter.Framework
             Cursor.Current = Cursors.WaitCursor;
             
             string ext = Path.GetExtension(fileName).ToLowerInvariant();
-            // Only the native extension writes the layered document directly; every other name is
-            // exported from a flattened image.
-            if (ext == docExtension)
+            // Only the native extension and ".sddoc" write the layered document directly; every
+            // other name is exported from a flattened image.
+            if (ext == docExtension || ext == ".sddoc")
             {
                 canvas.Document.Save(fileName);
             }
