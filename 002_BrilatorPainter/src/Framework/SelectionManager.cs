@@ -913,6 +913,7 @@ namespace Brilator.Painter.Framework
       {
         // For XOR, the fill goes into tempXor and is then merged into the mask.
         this.FillStart();
+        tempXor.Fill(Pixel.FromColor(Color.Black));
         FloodFill(x, y, tempXor);
         Rectangle rectTemp = Bounds;
         if (!rectTemp.IsEmpty)
@@ -1553,7 +1554,7 @@ namespace Brilator.Painter.Framework
 
       if (isFast)
       {
-        PointF pt = workspace.Canvas.PaintWindow.ImageToView(tempMove.Location);
+        PointF pt = workspace.Canvas.PaintWindow.ImageToView(new Point((int)(tempMove.X / zoom), (int)(tempMove.Y / zoom)));
         Rectangle updateRegion = new Rectangle((int)pt.X, (int)pt.Y, tempMove.Width, tempMove.Height);
         workspace.Canvas.PaintWindow.Invalidate(updateRegion);
       }
@@ -1573,10 +1574,10 @@ namespace Brilator.Painter.Framework
       if (_mask == null)
         return;
 
-      // This converts the view offset back to whole image pixels, matching the truncation in
-      // MoveSelection.
-      int tempdeltaX = (int)((int)deltaX / zoom);
-      int tempdeltaY = (int)((int)deltaY / zoom);
+      // This converts the view offset back to the whole image pixels that MoveSelection moved,
+      // rounding so a fractional zoom does not lose a pixel.
+      int tempdeltaX = (int)System.Math.Round(deltaX / zoom);
+      int tempdeltaY = (int)System.Math.Round(deltaY / zoom);
 
       allDeltaX += tempdeltaX;
       allDeltaY += tempdeltaY;
