@@ -42,6 +42,10 @@ namespace Brilator.Painter.History
             layer.Opacity = opacity;
             opacity = tempOpacity;
 
+            bool tempVisible = layer.Visible;
+            layer.Visible = visible;
+            visible = tempVisible;
+
             // Only the layer's bounds are repainted, since these properties affect only its own
             // pixels.
             workspace.Invalidate(layer.Bounds);
