@@ -133,6 +133,8 @@ namespace Brilator.Painter.History
             }
             this.oldAllDeltaX = oldAllDeltaX;
             this.oldAllDeltaY = oldAllDeltaY;
+
+            zeroPoint = workspace.Canvas.Document.SelectedBitmapLayer.ZeroPoint;
         }
         #endregion
         #region Implementation
