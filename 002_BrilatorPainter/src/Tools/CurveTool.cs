@@ -285,6 +285,7 @@ namespace Brilator.Painter.Tools
                         #region 当前绘图路径为空但重做堆栈不空
                         //把最后绘制的路径赋给当前绘图路径，同时把当前的绘图数据压栈
                         currentBezierPoint.AddRange(allBezierPathPoints[allBezierPathPoints.Count - 1]);
+                        allBezierPathPoints.RemoveAt(allBezierPathPoints.Count - 1);
                         allBezierPath.RemoveAt(allBezierPath.Count - 1);
                         undoRedoAllStack.Push(undoRedoStack);
                         undoRedoStack = new Stack<AnchorPoint>();
@@ -523,6 +524,7 @@ namespace Brilator.Painter.Tools
             {
                 #region 判定是否绘图成功
                 this.isPenDown = true;
+                isDrawTarget = true;
                 //如果重新绘图，则复位曲线状态 
                 if (!isDrawCurve)
                 {
@@ -532,6 +534,7 @@ namespace Brilator.Painter.Tools
                     isStroke = false;
                     isUndoSelection = false;
                     isUndoStroke = false;
+                    isClose = false;
                 }
                 if (isClose)
                 {
@@ -564,9 +567,10 @@ namespace Brilator.Painter.Tools
 
                     // Placing a new point invalidates the points waiting to be redone, so they are
                     // dropped and the redo item is disabled.
-                    if (undoRedoStack.Count > 0)
+                    if (undoRedoStack.Count > 0 || undoRedoAllStack.Count > 0)
                     {
                         undoRedoStack.Clear();
+                        undoRedoAllStack.Clear();
                         menuPanel.RedoItem.IsEnabled = false;
                     }
 
@@ -920,7 +924,7 @@ namespace Brilator.Painter.Tools
                 }
             }
             // Without a curve to convert, only the outline of a visible selection is stroked.
-            if (!Workspace.Selection.IsEmpty && Workspace.Selection.Visible)
+            if (spt.IsReturnOk && !Workspace.Selection.IsEmpty && Workspace.Selection.Visible)
             {
                 #region 选区转换成笔触
                 isStroke = true;
