@@ -57,11 +57,14 @@ namespace Brilator.Painter.Tools
 
 
 
-				// With no mask, _oldSrcMask keeps the value from the previous snapshot and is
-				// passed to the undo record unchanged.
+				// With no mask, _oldSrcMask is cleared so the undo record holds no mask.
 				if (Workspace.Selection.Mask != null)
 				{
 					this._oldSrcMask = new MemorySurface((Surface)Workspace.Selection.Mask.SrcMaskSurface);
+				}
+				else
+				{
+					this._oldSrcMask = null;
 				}
 
 
