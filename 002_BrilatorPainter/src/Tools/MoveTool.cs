@@ -490,21 +490,21 @@ namespace Brilator.Painter.Tools
                     // The offset is clamped so the layer location stays inside plus or minus
                     // X_OFFSET on x and plus or minus Y_OFFSET on y. For example, location 4000
                     // and dx 200 would give 4200, so dx becomes 96.
-                    if (this.Workspace.Canvas.Document.SelectedLayer.Location.X + dx > X_OFFSET)//当图层大于4096,故当位置向左偏移太出图层，进行位置修改
+                    if (layerPoint.X + dx > X_OFFSET)//当图层大于4096,故当位置向左偏移太出图层，进行位置修改
                     {
-                        dx = Math.Abs(Workspace.Canvas.Document.SelectedLayer.Location.X - X_OFFSET);
+                        dx = X_OFFSET - layerPoint.X;
                     }
-                    else if (this.Workspace.Canvas.Document.SelectedLayer.Location.X + dx < -X_OFFSET)
+                    else if (layerPoint.X + dx < -X_OFFSET)
                     {
-                        dx = -(Math.Abs(Workspace.Canvas.Document.SelectedLayer.Location.X) - X_OFFSET); 
+                        dx = -X_OFFSET - layerPoint.X; 
                     }
-                    if (this.Workspace.Canvas.Document.SelectedLayer.Location.Y + dy > Y_OFFSET)//当图层大于3072,故当位置向左偏移太出图层，进行位置修改
+                    if (layerPoint.Y + dy > Y_OFFSET)//当图层大于3072,故当位置向左偏移太出图层，进行位置修改
                     {
-                        dy = Math.Abs(Workspace.Canvas.Document.SelectedLayer.Location.Y - Y_OFFSET); 
+                        dy = Y_OFFSET - layerPoint.Y; 
                     }
-                    else if (this.Workspace.Canvas.Document.SelectedLayer.Location.Y + dy < -Y_OFFSET)
+                    else if (layerPoint.Y + dy < -Y_OFFSET)
                     {
-                        dy = -(Math.Abs(this.Workspace.Canvas.Document.SelectedLayer.Location.Y) - Y_OFFSET);
+                        dy = -Y_OFFSET - layerPoint.Y;
                     }
                     // A move with no offset left after clamping does no redraw.
                     if (dx == 0 && dy == 0)
@@ -582,7 +582,9 @@ namespace Brilator.Painter.Tools
                     // selection a whole step.
                     Workspace.Selection.MoveSelectionCompleted(true);
 
-                    UpdateBounds(Workspace.Selection.Bounds);//更新并重建状态
+                    Rectangle rect = Workspace.Selection.Bounds;
+                    rect.Location += (Size)(Workspace.Canvas.Document.SelectedLayer.ZeroPoint);
+                    UpdateBounds(rect);//更新并重建状态
                 }
                 else
                 {
