@@ -48,6 +48,7 @@ namespace Brilator.Painter.Tools
 
         public override void OnPenDown(MouseEventArgs e, PenState penState)
         {
+            isPenDown = false;
             if (e.Button == MouseButtons.Left && Workspace.CheckEditable())
             {
                 //此处保存选区数据，以便于undoredo满足要求
@@ -187,7 +188,7 @@ namespace Brilator.Painter.Tools
 
         public override void OnPenUp(MouseEventArgs e, PenState penState)
         {
-            if (e.Button == MouseButtons.Left)
+            if (e.Button == MouseButtons.Left && isPenDown)
             {
                 //如果已经进入移动状态，完成移动操作
                 if (isMoveMode && !Workspace.Selection.IsAdd && !Workspace.Selection.IsSubstract && !Workspace.Selection.IsXOR)
@@ -268,6 +269,11 @@ namespace Brilator.Painter.Tools
 
                 //开启计时器
                 Canvas.PaintWindow.SelectionUpdateTimer.Start();
+
+                if (pointsSelected.Count == 0)
+                {
+                    return;
+                }
 
                 // Closes the outline with however many corners exist. Unlike the near-close path,
                 // the selection is added without the zero-size check.
