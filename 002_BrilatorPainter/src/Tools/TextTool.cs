@@ -118,7 +118,7 @@ namespace Brilator.Painter.Tools
         /// </summary>
         private void UpdateDisplay(Point newPos)
         {
-            if (textWindow.Visibility == Visibility.Hidden)
+            if (textWindow.Visibility != Visibility.Visible)
                 return;
             // Restore the previous area first so the old text and frame are erased before drawing
             // at the new spot.
@@ -320,7 +320,7 @@ namespace Brilator.Painter.Tools
             isOver = false;
             // First press opens the editor with the layer's stored text; later presses only start
             // dragging.
-            if (textWindow.Visibility != Visibility.Visible && Workspace.CheckEditable())
+            if (textWindow.Visibility != Visibility.Visible && Canvas.Document.SelectedLayer is TextLayer && Workspace.CheckEditable())
             {
                 textWindow.TextContent.Text = ((TextLayer)(Canvas.Document.SelectedLayer)).Content;
                 ShowTextForm(true);
@@ -355,7 +355,7 @@ namespace Brilator.Painter.Tools
         }
         /// <summary>
         /// The window is only shown while the workspace is editable; hiding uses Collapsed, which
-        /// UpdateDisplay does not treat as hidden.
+        /// UpdateDisplay also treats as hidden.
         /// </summary>
         public void ShowTextForm(bool show)
         {
