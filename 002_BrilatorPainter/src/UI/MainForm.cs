@@ -428,6 +428,7 @@ namespace Brilator.Painter.UI
             if (documentManager.SaveUnsaved() == DialogResult.Cancel)
             {
                 e.Cancel = true;
+                return;
             }
             else
             {
@@ -913,7 +914,8 @@ namespace Brilator.Painter.UI
             }
             else
             {
-                preTool.IsChecked = true;
+                if (preTool != null)
+                    preTool.IsChecked = true;
             }
         }
         /// <summary>
