@@ -128,7 +128,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                 try
                 {
                     // Files go under the user's documents folder; if the folder does not exist,
-                    // FileStream throws and the catch below ends saving silently.
+                    // FileStream throws and the catch below ends saving and reports the error.
                     string path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brilator\\CoolPaint\\CustomPattern");
                     foreach (Photo photo4 in this.patternImages)
                     {
@@ -146,7 +146,11 @@ namespace Brilator.Painter.UI.WPFCtrl
                         this.patternWindow.NewPattern.Add(text3);
                     }
                 }
-                catch (System.Exception) { }
+                catch (System.Exception ex)
+                {
+                    MessageWindow.Show(ex.Message, Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                    return;
+                }
                 finally
                 {
                     if (fileStream != null)
@@ -156,7 +160,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                     }
                 }
             }
-            // The dialog closes with success even if saving failed partway.
+            // The dialog closes with success once saving has completed.
             base.DialogResult = true;
         }
 
@@ -190,7 +194,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                     for (int i = 0; i < array2.Length; i++)
                     {
                         string text = array2[i];
-                        if (!this.oldSelectPattern.TagList.Contains(text.Trim()))
+                        if (text.Trim() != "" && !this.oldSelectPattern.TagList.Contains(text.Trim()))
                         {
                             this.oldSelectPattern.TagList.Add(text.Trim());
                         }
@@ -202,6 +206,8 @@ namespace Brilator.Painter.UI.WPFCtrl
                     this.TagText.Text += current;
                     this.TagText.Text += ' ';
                 }
+                this.TagText.Text = this.TagText.Text.TrimEnd(' ');
+                this.oldSelectPattern = photo;
                 return;
             }
             // With nothing selected, the tag box is cleared and disabled.
