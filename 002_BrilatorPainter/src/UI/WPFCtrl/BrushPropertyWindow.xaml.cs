@@ -396,6 +396,8 @@ namespace Brilator.Painter.UI.WPFCtrl
         private void ImageListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Delete is disabled for the picture the stamp brush currently uses.
+            if (ImageListView.SelectedItem == null)
+                return;
             string text = ((Photo)ImageListView.SelectedItem).Name;
             if (paintBrush.Name == paintBrushes.ToArray()[13].Name && text == paintBrush.DabImage.Tag.ToString())
                 DelImage.IsEnabled = false;
@@ -485,10 +487,13 @@ namespace Brilator.Painter.UI.WPFCtrl
             }
             else if (paintBrush.Name == paintBrushes[13].Name)
             {
-                paintBrush.DabImage = new Bitmap(((Photo)ImageListView.SelectedItem).FullPath);
-                // This Tag is what BaseWindow_Activated and ImageListView_SelectionChanged compare
-                // against.
-                paintBrush.DabImage.Tag = ((Photo)ImageListView.SelectedItem).Name;
+                if (ImageListView.SelectedItem != null)
+                {
+                    paintBrush.DabImage = new Bitmap(((Photo)ImageListView.SelectedItem).FullPath);
+                    // This Tag is what BaseWindow_Activated and ImageListView_SelectionChanged compare
+                    // against.
+                    paintBrush.DabImage.Tag = ((Photo)ImageListView.SelectedItem).Name;
+                }
                 paintBrush.DabType = CapturedType.IsChecked.Value ? BrushDabType.Captured : BrushDabType.Default;
                 // The spacing slider has a minimum of 1, so the stored spacing is at least 0.01. A
                 // slider value of 25 is stored as 0.25.
