@@ -144,13 +144,13 @@ namespace Brilator.Painter.UI.WPFCtrl
                                 allDirPhoto[dequeueDirInfo.Name].Add(temp);
                         }
                     }
-                    catch (System.Exception)
+                    catch (System.Exception ex)
                     {
-                        // Any failure, whether a read error, a rejected type or a null tag list,
-                        // deletes the file from disk and shows a message, once per bad file.
+                        // Any failure shows a message, once per bad file; only a file whose data
+                        // cannot be deserialized is deleted from disk.
                         if (stream != null)
                             stream.Close();
-                        if (fileInfo.Exists)
+                        if (fileInfo.Exists && ex is SerializationException)
                             fileInfo.Delete();
 
                         MessageWindow.Show(Properties.Resources.DataInvalid, Properties.Resources.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -219,11 +219,11 @@ namespace Brilator.Painter.UI.WPFCtrl
                         allDirPhoto[d.Name].Add(temp);
                     }
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
                     if (stream != null)
                         stream.Close();
-                    if (fileInfo.Exists)
+                    if (fileInfo.Exists && ex is SerializationException)
                         fileInfo.Delete();
                     MessageWindow.Show(Properties.Resources.DataInvalid, Properties.Resources.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -441,6 +441,8 @@ namespace Brilator.Painter.UI.WPFCtrl
             RefreshInitPattern(); 
          
             // 设置默认文件
+            if (!allDirPhoto.ContainsKey(rootPattern.Name))
+                allDirPhoto[rootPattern.Name] = new Photos();
             ImageListView.DataContext = allDirPhoto[rootPattern.Name];
 
             // 初始计时器
@@ -675,10 +677,12 @@ namespace Brilator.Painter.UI.WPFCtrl
                 var subRoot = item.Tag as DirectoryInfo;
                 Queue<DirectoryInfo> directoriesQueue = new Queue<DirectoryInfo>();
                 directoriesQueue.Enqueue(subRoot);
+                if (!allDirPhoto.ContainsKey(subRoot.Name))
+                    allDirPhoto[subRoot.Name] = new Photos();
                 while (directoriesQueue.Count > 0)
                 {
                     var dirInfo = directoriesQueue.Dequeue();
-                    if (allDirPhoto[dirInfo.Name].Count > 0)
+                    if (allDirPhoto.ContainsKey(dirInfo.Name) && allDirPhoto[dirInfo.Name].Count > 0)
                     {
                         foreach (var temp in allDirPhoto[dirInfo.Name])
                         {
@@ -768,8 +772,9 @@ namespace Brilator.Painter.UI.WPFCtrl
                         }
                     }
                 }
-                if (allDirPhoto[rootCustomPattern.Name].Contains(pattern))
-                    allDirPhoto[rootCustomPattern.Name].Remove(pattern);
+                foreach (var dirPhotos in allDirPhoto.Values)
+                    if (dirPhotos.Contains(pattern))
+                        dirPhotos.Remove(pattern);
                 // The image is disposed only after the photo has been taken out of every list, and
                 // then the file is removed from disk.
                 if (pattern.Image != null)
@@ -793,13 +798,17 @@ namespace Brilator.Painter.UI.WPFCtrl
 
             if (openFileDialog.ShowDialog(this).Value)
             {
+                rootCustomPattern.Create();
+                if (!allDirPhoto.ContainsKey(rootCustomPattern.Name))
+                    allDirPhoto[rootCustomPattern.Name] = new Photos();
                 FileInfo[] f = new FileInfo[openFileDialog.FileNames.Length];
                 for (int i = 0; i < openFileDialog.FileNames.Length; i++)
                 {
                     // The copy target is built from the file name only, and overwrite is true, so
                     // an existing custom pattern with the same name is replaced.
                     f[i] = new FileInfo(rootCustomPattern.FullName + "\\" + openFileDialog.SafeFileNames[i]);
-                    File.Copy(openFileDialog.FileNames[i], rootCustomPattern.FullName + "\\" + openFileDialog.SafeFileNames[i], true);
+                    if (!string.Equals(Path.GetFullPath(openFileDialog.FileNames[i]), f[i].FullName, StringComparison.OrdinalIgnoreCase))
+                        File.Copy(openFileDialog.FileNames[i], rootCustomPattern.FullName + "\\" + openFileDialog.SafeFileNames[i], true);
                 }
                 RefreshCustomPattern2(f);
             }
