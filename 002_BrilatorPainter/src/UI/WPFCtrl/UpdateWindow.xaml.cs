@@ -76,7 +76,10 @@ namespace Brilator.Painter.UI.WPFCtrl
             }
             thread_download = new Thread(DownloadUpdateProc);
             thread_download.Start();
-            win.Close();
+            if (win != null)
+            {
+                win.Close();
+            }
 
         }
 
