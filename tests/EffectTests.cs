@@ -236,6 +236,24 @@ namespace PainterTests
             }
         }
 
+        // Sharpen over the edge of a transparent area: the alpha sum leaves 0..255 and is clamped.
+        // (4,4) has three transparent neighbours: (16 - 5) * 255 / 8 = 350 -> 255, not 350 & 0xFF.
+        // (5,4) is transparent beside three opaque pixels: -3 * 255 / 8 = -95 -> 0, not 161.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Sharpen_AtATransparentEdge_ClampsAlpha(bool withSelection)
+        {
+            var img = new Pixel[H, W];
+            for (int y = 0; y < H; y++) for (int x = 0; x < W; x++) img[y, x] = x < 5 ? new Pixel(100, 120, 140) : Pixel.Empty;
+            using (MemorySurface work = Run(new SharpenEffect(), img, withSelection))
+            {
+                Assert.Equal(255, work[4, 4].A);
+                if (!withSelection)
+                    Assert.Equal(0, work[5, 4].A);
+            }
+        }
+
         // Noise of amount 10% (default): offsets within +-25 (0.1 * 255); Mono Noise moves the
         // three channels of a pixel by the same offset, Color Noise by independent ones.
         [Theory]

@@ -24,7 +24,7 @@ namespace MyLib.Pix32
         bool preserveAlpha;
         /// <summary>
         /// Index of a built-in OpenCL kernel. The kernel array, divisor and bias are not passed on
-        /// that path; it is set only by presets called while Is_Use_Ocl is true.
+        /// that path; color presets set it while Is_Use_Ocl is true, Laplacian presets set it past the built-in kernels.
         /// </summary>
         int kernel_type;	//OpenCL用
 
@@ -95,7 +95,7 @@ namespace MyLib.Pix32
                         // clamping.
                         dstPtr[col].Set(
                             preserveAlpha ? src[row][col].A :
-                            accumPixel.A / divisor + bias,
+                            MathX.ClampToByte(accumPixel.A / divisor + bias),
 
                             MathX.ClampToByte(accumPixel.R / divisor + bias),
                             MathX.ClampToByte(accumPixel.G / divisor + bias),
@@ -163,7 +163,7 @@ namespace MyLib.Pix32
 
                         dstPtr[col].Set(
                             preserveAlpha ? src[row][col].A :
-                            accumPixel.A / divisor + bias,
+                            MathX.ClampToByte(accumPixel.A / divisor + bias),
 
                             MathX.ClampToByte((int)(accumPixel.R / divisor + bias)),
                             MathX.ClampToByte((int)(accumPixel.G / divisor + bias)),
@@ -292,7 +292,9 @@ namespace MyLib.Pix32
         public void LaplacianHV()
         {
             // Weights add up to 0, so flat areas go to 0 and only edges remain. preserveAlpha
-            // keeps the source alpha instead of filtering it to 0. The OpenCL index is not set.
+            // keeps the source alpha instead of filtering it to 0. The OpenCL index is set past
+            // the built-in kernels so the CPU path runs.
+            kernel_type = CL_GLOW_KERNEL + 1;
             kernel = new int[,] {
                 { 0, -1,  0 },
                 {-1,  4, -1 },
@@ -308,6 +310,7 @@ namespace MyLib.Pix32
         {
             // Same as LaplacianHV with diagonals included: 8 at the center against eight -1
             // neighbors.
+            kernel_type = CL_GLOW_KERNEL + 1;
             kernel = new int[,] {
                 {-1, -1, -1 },
                 {-1,  8, -1 },
