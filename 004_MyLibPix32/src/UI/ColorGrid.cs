@@ -20,10 +20,10 @@ namespace MyLib.Pix32.UI
         public ColorList Colors
         {
                 // Replacing the list repaints at once. Readers such as HotEntry assume a valid
-                // index into it, so a shorter list can leave hotIndex past its end until the mouse
+                // index into it, so the hot cell is cleared until the mouse
                 // moves.
                 get { return colorList; }
-                set { colorList = value; Refresh(); }
+                set { colorList = value; hotIndex = -1; Refresh(); }
         }
             
         /// <summary>
@@ -65,8 +65,8 @@ namespace MyLib.Pix32.UI
         {
                 get
                 {
-                        // Negative means no cell is under the mouse; hotIndex is only set by
-                        // IndexFromPoint, which returns -1 or a valid index.
+                        // Negative means no cell is under the mouse; hotIndex is set by
+                        // IndexFromPoint, which returns -1 or a valid index, or reset to -1.
                         if (hotIndex < 0) { return null; }
                         return colorList[hotIndex];
                 }
