@@ -95,7 +95,7 @@ namespace MyLib.Pix32.UI
             Color c = this.Color;
             try
             {
-                c = (Color)TypeDescriptor.GetConverter( typeof( Color ) ).ConvertFromString( text );
+                c = (Color)TypeDescriptor.GetConverter( typeof( Color ) ).ConvertFromInvariantString( text );
             }
             catch { } // ignore invalid inputs..
             return c;
