@@ -352,6 +352,11 @@ namespace MyLib.Pix32.UI
                 m_canvasSurface = null;
             }
 
+            if (disposing && selectionUpdateTimer != null)
+            {
+                selectionUpdateTimer.Dispose();
+            }
+
             base.Dispose(disposing);
         }
 
@@ -506,12 +511,15 @@ namespace MyLib.Pix32.UI
                 // Prepending a scale of 1/zoom cancels the zoom in the matrix. The handler then
                 // draws in image coordinates multiplied by the zoom, with pan and rotation still
                 // applied, so outline widths stay in screen pixels.
-                Matrix view = m_imageToView.Clone();
-                view.Scale(1.0F / m_imageScale, 1.0F / m_imageScale);
-                g.MultiplyTransform(view);
+                using (Matrix view = m_imageToView.Clone())
+                {
+                    view.Scale(1.0F / m_imageScale, 1.0F / m_imageScale);
+                    g.MultiplyTransform(view);
+                }
                 g.IntersectClip(clip);
                 SelectionOverlay(this, new PaintEventArgs(g, clip));
             }
+            g.Dispose();
         }
 
         /// <summary>
@@ -531,9 +539,11 @@ namespace MyLib.Pix32.UI
                 int penInflation = (int)System.Math.Ceiling(1.0 / m_imageScale);
                 penInflation = Math.Max(1, penInflation);
                 clip.Inflate(penInflation, penInflation);
-                Matrix view = m_imageToView.Clone();
-                view.Scale(1.0F / m_imageScale, 1.0F / m_imageScale);
-                g.MultiplyTransform(view);
+                using (Matrix view = m_imageToView.Clone())
+                {
+                    view.Scale(1.0F / m_imageScale, 1.0F / m_imageScale);
+                    g.MultiplyTransform(view);
+                }
                 g.IntersectClip(clip);
                 SelectionOverlay(this, new PaintEventArgs(g, clip));
             }
@@ -726,6 +736,19 @@ namespace MyLib.Pix32.UI
                 20, 20, 90.0f, 90.0f);
 
             g.Transform = save;
+
+            shadowTop.Dispose();
+            shadowBottom.Dispose();
+            shadowLeft.Dispose();
+            shadowRight.Dispose();
+            pathGBTopRight.Dispose();
+            pathTopRight.Dispose();
+            pathGBTopLeft.Dispose();
+            pathTopLeft.Dispose();
+            pathGBBottomRight.Dispose();
+            pathBottomRight.Dispose();
+            pathGBBottomLeft.Dispose();
+            pathBottomLeft.Dispose();
         }
 
 
