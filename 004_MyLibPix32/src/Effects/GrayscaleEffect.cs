@@ -23,7 +23,10 @@ namespace MyLib.Pix32.Effects
         unsafe 
         public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect)
         {
-			if(Filter.Is_Use_Ocl)
+			if(Filter.Is_Use_Ocl
+				&& srcOffset.IsEmpty
+				&& src.Width == dst.Width && src.Height == dst.Height
+				&& dstDirtyRect == new Rectangle(0, 0, dst.Width, dst.Height))
 				Filter.oclImageGrayKernel(
 					(IntPtr)src.Scan0,
 					(IntPtr)dst.Scan0,
