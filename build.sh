@@ -5,7 +5,7 @@
 set -eo pipefail
 cd "$(dirname "$0")"
 dotnet build BrilatorPainter.slnx -c Debug -nologo -v q -clp:ErrorsOnly
-bash stubs/native/build.sh tests/bin/Debug/net48 002_BrilatorPainter/bin/Debug/net48
+bash stubs/native/build.sh tests/bin/Debug/net48 BrilatorPainter/bin/Debug/net48
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/PainterTests.dll -noshadow -xml tests/bin/results.xml "$@"

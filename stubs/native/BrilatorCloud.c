@@ -1,7 +1,7 @@
 /*
  * Stand-in for BrilatorCloud, the product's update-service client (HC_Init, HC_Release,
  * HC_CheckVersion, HC_CheckTopVersion, HC_DownLoadTopVersion; declared StdCall/Ansi in
- * 002_BrilatorPainter/src/UI/MainForm.cs and UI/WPFCtrl/AboutWindow, IsUpdateWindow,
+ * BrilatorPainter/src/UI/MainForm.cs and UI/WPFCtrl/AboutWindow, IsUpdateWindow,
  * UpdateWindow .xaml.cs). The real library is not in the repository. This plain replacement
  * calls no network: it answers as a service that knows no newer version (the current version
  * is the top version) and reports every download as failed.

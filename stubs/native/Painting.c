@@ -1,6 +1,6 @@
 /*
  * Stand-in for Painting.dll, the product's native brush engine (the "old engine" that
- * 002_BrilatorPainter/src/Painting/Painter.cs calls through DllImport("Painting.dll")).
+ * BrilatorPainter/src/Painting/Painter.cs calls through DllImport("Painting.dll")).
  * The real library is not in the repository. This plain replacement only keeps the brush,
  * canvas surface and paper it is handed, stamps one round dab of the brush colour per
  * StrokePoint and reports the rectangle the stroke touched. It is not the product's renderer.

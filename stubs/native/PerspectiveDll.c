@@ -1,6 +1,6 @@
 /*
  * Stand-in for PerspectiveDll, the product's native perspective warp (GetPerspective,
- * declared in 002_BrilatorPainter/src/Tools/TransformTool.cs, cdecl). The real library is not
+ * declared in BrilatorPainter/src/Tools/TransformTool.cs, cdecl). The real library is not
  * in the repository. This plain replacement maps the whole content surface onto the
  * destination quad by inverse projective mapping with bilinear sampling (alpha included) and
  * blends the result over the work surface.
