@@ -291,7 +291,7 @@ namespace PainterTests
             else Assert.True(apart > 10, "channels moved together in most pixels");
         }
 
-        // S19: ColorizeEffect.Apply(src, offset, dst, dirtyRect) multiplied the whole dst and then
+        // ColorizeEffect.Apply(src, offset, dst, dirtyRect) multiplied the whole dst and then
         // copied the trimmed source back into the whole dst (a size-check exception). Only the
         // dirty rectangle may change.
         [Fact]

@@ -465,7 +465,7 @@ namespace PainterTests
             Same(Pixel.Empty, restored.Surface[13, 8]);
         }
 
-        // S06 (PainterBase.BlendEffect): effect dabs (burn/dodge/blur/sharpen/smudge) read the
+        // PainterBase.BlendEffect: effect dabs (burn/dodge/blur/sharpen/smudge) read the
         // document-sized selection mask with layer coordinates. On a layer whose ZeroPoint is
         // (10,0) a burn dab left of the document changed pixels the selection does not cover.
         [Fact]
