@@ -53,7 +53,7 @@ namespace MyLib.Pix32
 
 					for (int x = 0; x < dst.Width; ++x)
 					{
-						if (selectionMask[row + ys][(int)xs + x].B == 255)
+						if (selectionMask[row + ys][xs + x].B == 255)
 						{
 							(*dstPtr).A = (*srcPtr).A;
 							(*dstPtr).R = map[(*srcPtr).R];

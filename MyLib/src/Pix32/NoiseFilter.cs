@@ -63,7 +63,7 @@ namespace MyLib.Pix32
 
 						for (int col = 0; col < dst.Width; ++col)
 						{
-							if (selectionMask[row + ys][(int)xs + col].B == 255)
+							if (selectionMask[row + ys][xs + col].B == 255)
 							{
 								int r = randomTS.Next(-delta, delta2);
 
@@ -87,7 +87,7 @@ namespace MyLib.Pix32
 
 						for (int col = 0; col < dst.Width; ++col)
 						{
-							if (selectionMask[row + ys][(int)xs + col].B == 255)
+							if (selectionMask[row + ys][xs + col].B == 255)
 							{
 								(*dstRow).A = (*srcRow).A;
 

@@ -50,7 +50,7 @@ namespace MyLib.Pix32
 
 					for (int col = 0; col < dst.Width; ++col)
 					{
-						if (selectionMask[row + ys][(int)xs + col].B == 255)
+						if (selectionMask[row + ys][xs + col].B == 255)
 						{
 							// Luma weights 77 + 151 + 28 add up to 256, so white stays 255 after
 							// the shift.

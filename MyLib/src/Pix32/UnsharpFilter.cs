@@ -93,7 +93,7 @@ namespace MyLib.Pix32
 
 						// The mask is indexed in image coordinates, so the surface offset by the
 						// selection origin must lie inside the mask.
-						if (selectionMask[y + ys][(int)xs + x].B == 255)
+						if (selectionMask[y + ys][xs + x].B == 255)
 						{
 							(*dstRow).Set(
 								(int)(srcPixel.A),
