@@ -165,9 +165,9 @@ namespace MyLib.Pix32
                             preserveAlpha ? src[row][col].A :
                             MathX.ClampToByte(accumPixel.A / divisor + bias),
 
-                            MathX.ClampToByte((int)(accumPixel.R / divisor + bias)),
-                            MathX.ClampToByte((int)(accumPixel.G / divisor + bias)),
-                            MathX.ClampToByte((int)(accumPixel.B / divisor + bias)));
+                            MathX.ClampToByte(accumPixel.R / divisor + bias),
+                            MathX.ClampToByte(accumPixel.G / divisor + bias),
+                            MathX.ClampToByte(accumPixel.B / divisor + bias));
                     }
                 }
             });

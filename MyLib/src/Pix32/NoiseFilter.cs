@@ -187,7 +187,7 @@ namespace MyLib.Pix32
 					});
 			}
 
-			dst.CopyFrom((Surface)tempDst);
+			dst.CopyFrom(tempDst);
 			tempDst.Dispose();
 			tempDst = null;
 		}

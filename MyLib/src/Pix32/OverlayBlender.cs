@@ -23,7 +23,7 @@ namespace MyLib.Pix32
                 }
                 else
                 {
-                    dp.B = (byte)(dp.B + (int)(255 - dp.B) * v0 / (255 * 255));
+                    dp.B = (byte)(dp.B + (255 - dp.B) * v0 / (255 * 255));
                 }
 
                 v0 = (int)sp.A * (2 * (int)sp.G - 0xff);
@@ -33,7 +33,7 @@ namespace MyLib.Pix32
                 }
                 else
                 {
-                    dp.G = (byte)(dp.G + (int)(255 - dp.G) * v0 / (255 * 255));
+                    dp.G = (byte)(dp.G + (255 - dp.G) * v0 / (255 * 255));
                 }
 
                 v0 = (int)sp.A * (2 * (int)sp.R - 0xff);
@@ -43,7 +43,7 @@ namespace MyLib.Pix32
                 }
                 else
                 {
-                    dp.R = (byte)(dp.R + (int)(255 - dp.R) * v0 / (255 * 255));
+                    dp.R = (byte)(dp.R + (255 - dp.R) * v0 / (255 * 255));
                 }
 
                 return dp;
