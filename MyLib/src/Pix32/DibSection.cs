@@ -46,7 +46,7 @@ namespace MyLib.Pix32
 			bi.bmiHeader.biHeight=h;
 			bi.bmiHeader.biPlanes=1;
 			bi.bmiHeader.biBitCount=32;
-			bi.bmiHeader.biCompression=0;//BI_RGB
+			bi.bmiHeader.biCompression=Gdi.BI_RGB;
 			bi.bmiHeader.biSizeImage=0;
 			bi.bmiHeader.biXPelsPerMeter=0;
 			bi.bmiHeader.biYPelsPerMeter=0;
@@ -54,7 +54,7 @@ namespace MyLib.Pix32
 			bi.bmiHeader.biClrImportant=0;
 
 			IntPtr pbits;
-			hbitmap = Gdi.CreateDIBSection(hdc, bi, 0, out pbits, IntPtr.Zero, 0);
+			hbitmap = Gdi.CreateDIBSection(hdc, bi, Gdi.DIB_RGB_COLORS, out pbits, IntPtr.Zero, 0);
 
 			// Positive biHeight makes the DIB bottom-up, so the top row is last in memory; the
 			// surface starts there with a negative stride. For w=4, h=3 it starts 8 pixels past
