@@ -546,7 +546,7 @@ namespace MyLib.Pix32
 					break;
 			}
 
-			long a, b;
+			long start, end;
 			using (var srcWrapper = src.CreateWrapperBitmap()) {
 				using (var dstWrapper = dst.CreateWrapperBitmap())
 				{
@@ -556,14 +556,14 @@ namespace MyLib.Pix32
 						// blending over the old content.
 						graphics.CompositingMode = CompositingMode.SourceCopy;
 						graphics.InterpolationMode = mode;
-						a = 0;
-						b = 0;
-						QueryPerformanceCounter(out a);
+						start = 0;
+						end = 0;
+						QueryPerformanceCounter(out start);
                         // The scaled image overhangs each edge of dst by one pixel, so only its
                         // inner part lands in the destination.
                         graphics.DrawImage(srcWrapper, -1, -1, dst.Width + 2, dst.Height + 2);
-						QueryPerformanceCounter(out b);
-						Console.WriteLine("Bicubic Resample is " + (b - a));
+						QueryPerformanceCounter(out end);
+						Console.WriteLine("Bicubic Resample is " + (end - start));
 					}
 				}
 			}
