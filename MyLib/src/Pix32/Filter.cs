@@ -66,7 +66,7 @@ namespace MyLib.Pix32
 		/// The base versions do nothing, so an overload a subclass does not override leaves dst
 		/// unchanged.
 		/// </summary>
-		protected virtual void ApplyCore(Surface src, Surface dst, Surface test)
+		protected virtual void ApplyCore(Surface src1, Surface src2, Surface dst)
 		{
 		}
 
