@@ -447,8 +447,7 @@ namespace MyLib.Pix32
 			{
 				// The Bitmap(Image) constructor copies the pixels, so the result outlives the
 				// wrapper and the surface memory.
-				var bm = new Bitmap(wrapper);
-				return bm;
+				return new Bitmap(wrapper);
 			}
 		}
 

@@ -76,9 +76,7 @@ namespace MyLib.UI
                         // The bitmap has no alpha, so use the PNG copy instead.
                         bmp.Dispose();
                         MemoryStream pngStream = (MemoryStream)c.GetData("PNG");
-                        Bitmap image = new Bitmap(pngStream);
-
-                        return image;
+                        return new Bitmap(pngStream);
                     }
 
                     return bmp;
@@ -87,9 +85,7 @@ namespace MyLib.UI
                 if (c.GetDataPresent("PNG"))
                 {
                     MemoryStream pngStream = (MemoryStream)c.GetData("PNG");
-                    Bitmap image = new Bitmap(pngStream);
-
-                    return image;
+                    return new Bitmap(pngStream);
                 }
 
                 if (Clipboard.ContainsImage())
