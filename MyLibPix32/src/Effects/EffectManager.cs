@@ -37,9 +37,8 @@ namespace MyLib.Pix32.Effects
         /// </summary>
         static void BuildEffectList()
         {
-            // Elapsed time in milliseconds from Environment.TickCount; the name "average" holds a
-            // single measurement, not a mean.
-            int average = Environment.TickCount;
+            // Elapsed time in milliseconds from Environment.TickCount.
+            int elapsed = Environment.TickCount;
 
             effects = new List<Effect>();
             Assembly asm = Assembly.GetExecutingAssembly();
@@ -61,9 +60,9 @@ namespace MyLib.Pix32.Effects
                 }
             }
 
-            average = Environment.TickCount - average;
+            elapsed = Environment.TickCount - elapsed;
 
-            Console.WriteLine("Effect searching time: {0}", average);
+            Console.WriteLine("Effect searching time: {0}", elapsed);
         }
         public static void BuildEffectMenu(ToolStripMenuItem rootItem, EventHandler clickHandler)
         {
