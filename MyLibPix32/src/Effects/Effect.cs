@@ -137,8 +137,7 @@ namespace MyLib.Pix32.Effects
 			// Makes the WPF dialog owned by the WinForms window so it stays modal on top of it.
 			wih.Owner = owner.Handle;
 			// ShowDialog returns bool?; the cast throws if it returns null.
-			bool doIt = (bool) dlg.ShowDialog ();
-			return doIt;
+			return (bool) dlg.ShowDialog ();
 		}
 
 		virtual
