@@ -193,27 +193,27 @@ namespace MyLib.Pix32 {
         /// <param name="fileName">File name</param>
         /// <param name="flags">Free image SAVE_FLAGS</param>
         internal void Save(FREE_IMAGE_FORMAT fif, string fileName, int flags) {
-            IntPtr old = IntPtr.Zero;
-            IntPtr t = IntPtr.Zero;
+            IntPtr bitmap24 = IntPtr.Zero;
+            IntPtr bitmap8 = IntPtr.Zero;
             try {
                 IntPtr saveBitmap = fiBitmap;
                 switch (fif) {
                     // BMP and JPEG don't support alpha channel. convert the image to 24bit bitmap to save space.
                     case FREE_IMAGE_FORMAT.FIF_BMP:
                     case FREE_IMAGE_FORMAT.FIF_JPEG:
-                        old = FreeImage.ConvertTo24Bits(fiBitmap);
-                        saveBitmap = old;
+                        bitmap24 = FreeImage.ConvertTo24Bits(fiBitmap);
+                        saveBitmap = bitmap24;
                         break;
                     case FREE_IMAGE_FORMAT.FIF_PNG:
                         opaque = Surface.IsOpaque();
                         if (opaque) {
-                            old = FreeImage.ConvertTo24Bits(fiBitmap);
-                            saveBitmap = old;
+                            bitmap24 = FreeImage.ConvertTo24Bits(fiBitmap);
+                            saveBitmap = bitmap24;
                         }
                         break;
                     case FREE_IMAGE_FORMAT.FIF_GIF:
-                        t = Create8bppBitmap(fiBitmap);
-                        saveBitmap = t;
+                        bitmap8 = Create8bppBitmap(fiBitmap);
+                        saveBitmap = bitmap8;
                         break;
                     case FREE_IMAGE_FORMAT.FIF_ICO:
                         break;
@@ -223,11 +223,11 @@ namespace MyLib.Pix32 {
                 }
             }
             finally {
-                if (old != IntPtr.Zero) {
-                    FreeImage.Unload(old);
+                if (bitmap24 != IntPtr.Zero) {
+                    FreeImage.Unload(bitmap24);
                 }
-                if (t != IntPtr.Zero) {
-                    FreeImage.Unload(t);
+                if (bitmap8 != IntPtr.Zero) {
+                    FreeImage.Unload(bitmap8);
                 }
             }
         }
