@@ -478,7 +478,7 @@ namespace MyLib.Pix32.UI
         }
 
         private void OnAnimateSelection(
-          object obj,
+          object sender,
           EventArgs args
           )
         {
