@@ -190,9 +190,9 @@ namespace Brilator.Painter.Framework
                 {
                     x = 0;
                     y = 0;
-                    Point zeroPoint = new Point();
-                    Point point2 = new Point();
-                    Point point3 = new Point();
+                    Point upperOffset = new Point();
+                    Point lowerOffset = new Point();
+                    Point mergedZeroPoint = new Point();
                     if ((layer.AllSize.Width - layer.ZeroPoint.X) > (this.selectedLayer.AllSize.Width - this.selectedLayer.ZeroPoint.X))
                     {
                         x += layer.AllSize.Width - layer.ZeroPoint.X;
@@ -204,16 +204,16 @@ namespace Brilator.Painter.Framework
                     if (layer.StartPoint.X > this.selectedLayer.ZeroPoint.X)
                     {
                         x += layer.ZeroPoint.X;
-                        point3.X = layer.ZeroPoint.X;
-                        point2.X = 0;
-                        zeroPoint.X = layer.ZeroPoint.X - this.selectedLayer.ZeroPoint.X;
+                        mergedZeroPoint.X = layer.ZeroPoint.X;
+                        lowerOffset.X = 0;
+                        upperOffset.X = layer.ZeroPoint.X - this.selectedLayer.ZeroPoint.X;
                     }
                     else
                     {
                         x += this.selectedLayer.ZeroPoint.X;
-                        point3.X = this.selectedLayer.ZeroPoint.X;
-                        point2.X = this.selectedLayer.ZeroPoint.X - layer.ZeroPoint.X;
-                        zeroPoint.X = 0;
+                        mergedZeroPoint.X = this.selectedLayer.ZeroPoint.X;
+                        lowerOffset.X = this.selectedLayer.ZeroPoint.X - layer.ZeroPoint.X;
+                        upperOffset.X = 0;
                     }
                     if ((layer.AllSize.Height - layer.ZeroPoint.Y) > (this.selectedLayer.AllSize.Height - this.selectedLayer.ZeroPoint.Y))
                     {
@@ -226,21 +226,21 @@ namespace Brilator.Painter.Framework
                     if (layer.StartPoint.Y > this.selectedLayer.ZeroPoint.Y)
                     {
                         y += layer.ZeroPoint.Y;
-                        point3.Y = layer.ZeroPoint.Y;
-                        point2.Y = 0;
-                        zeroPoint.Y = layer.ZeroPoint.Y - this.selectedLayer.ZeroPoint.Y;
+                        mergedZeroPoint.Y = layer.ZeroPoint.Y;
+                        lowerOffset.Y = 0;
+                        upperOffset.Y = layer.ZeroPoint.Y - this.selectedLayer.ZeroPoint.Y;
                     }
                     else
                     {
                         y += this.selectedLayer.ZeroPoint.Y;
-                        point3.Y = this.selectedLayer.ZeroPoint.Y;
-                        point2.Y = this.selectedLayer.ZeroPoint.Y - layer.ZeroPoint.Y;
-                        zeroPoint.Y = 0;
+                        mergedZeroPoint.Y = this.selectedLayer.ZeroPoint.Y;
+                        lowerOffset.Y = this.selectedLayer.ZeroPoint.Y - layer.ZeroPoint.Y;
+                        upperOffset.Y = 0;
                     }
                     MemorySurface source = new MemorySurface(x, y);
-                    layer.BlendFilter.Apply(layer.Surface, point2, source, new Rectangle(point2, layer.Bounds.Size));
-                    this.SelectedLayer.BlendFilter.Apply(((BitmapLayer) this.selectedLayer).Surface, zeroPoint, source, new Rectangle(zeroPoint, this.selectedLayer.Bounds.Size));
-                    layer.Assign(source, point3);
+                    layer.BlendFilter.Apply(layer.Surface, lowerOffset, source, new Rectangle(lowerOffset, layer.Bounds.Size));
+                    this.SelectedLayer.BlendFilter.Apply(((BitmapLayer) this.selectedLayer).Surface, upperOffset, source, new Rectangle(upperOffset, this.selectedLayer.Bounds.Size));
+                    layer.Assign(source, mergedZeroPoint);
                     source.Dispose();
                 }
                 layer.Visible = true;
@@ -306,12 +306,12 @@ namespace Brilator.Painter.Framework
                 MessageWindow.Show(Resources.SelectionTooSmall, Resources.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            int num = this.size.Width;
-            int num2 = this.size.Height;
+            int oldWidth = this.size.Width;
+            int oldHeight = this.size.Height;
             this.size.Width += (e.AddLeft + e.AddRight);
             this.size.Height += (e.AddTop + e.AddBottom);
-            int num3 = 0;
-            int num4 = 0;
+            int allWidth = 0;
+            int allHeight = 0;
             foreach (Layer layer in this.layers)
             {
                 if (layer.IsOpaqueLayer)
@@ -331,49 +331,49 @@ namespace Brilator.Painter.Framework
                 else
                 {
                     layer.Expand();
-                    num3 = 0;
-                    num4 = 0;
-                    if ((((layer.AllSize.Width - layer.ZeroPoint.X) - num) > e.AddRight))
+                    allWidth = 0;
+                    allHeight = 0;
+                    if ((((layer.AllSize.Width - layer.ZeroPoint.X) - oldWidth) > e.AddRight))
                     {
-                        num3 = (layer.AllSize.Width - layer.ZeroPoint.X) - num;
+                        allWidth = (layer.AllSize.Width - layer.ZeroPoint.X) - oldWidth;
                     }
                     else
                     {
-                        num3 = e.AddRight;
+                        allWidth = e.AddRight;
                     }
                     if (layer.ZeroPoint.X < e.AddLeft)
                     {
-                        num3 += e.AddLeft + num;
+                        allWidth += e.AddLeft + oldWidth;
                         layer.StartPoint = new Point((e.AddLeft - layer.ZeroPoint.X) + layer.StartPoint.X, layer.StartPoint.Y);
                         layer.ZeroPoint = new Point(0, layer.ZeroPoint.Y);
                     }
                     else
                     {
-                        num3 += layer.ZeroPoint.X + num;
+                        allWidth += layer.ZeroPoint.X + oldWidth;
                         layer.ZeroPoint = new Point(layer.ZeroPoint.X - e.AddLeft, layer.ZeroPoint.Y);
                     }
-                    if ((((layer.AllSize.Height - layer.ZeroPoint.Y) - num2) > e.AddBottom))
+                    if ((((layer.AllSize.Height - layer.ZeroPoint.Y) - oldHeight) > e.AddBottom))
                     {
-                        num4 = (layer.AllSize.Height - layer.ZeroPoint.Y) - num2;
+                        allHeight = (layer.AllSize.Height - layer.ZeroPoint.Y) - oldHeight;
                     }
                     else
                     {
-                        num4 = e.AddBottom;
+                        allHeight = e.AddBottom;
                     }
                     if (layer.ZeroPoint.Y < e.AddTop)
                     {
-                        num4 += e.AddTop + num2;
+                        allHeight += e.AddTop + oldHeight;
                         layer.StartPoint = new Point(layer.StartPoint.X, (e.AddTop - layer.ZeroPoint.Y) + layer.StartPoint.Y);
                         layer.ZeroPoint = new Point(layer.ZeroPoint.X, 0);
                     }
                     else
                     {
-                        num4 += layer.ZeroPoint.Y + num2;
+                        allHeight += layer.ZeroPoint.Y + oldHeight;
                         layer.ZeroPoint = new Point(layer.ZeroPoint.X, layer.ZeroPoint.Y - e.AddTop);
                     }
-                    if (layer.AllSize.Width < num3 || layer.AllSize.Height < num4)
+                    if (layer.AllSize.Width < allWidth || layer.AllSize.Height < allHeight)
                     {
-                        layer.AllSize = new Size(num3, num4);
+                        layer.AllSize = new Size(allWidth, allHeight);
                         // Growing the canvas keeps the pixels unscaled: Expand rebuilds the layer at
                         // its new AllSize with the old pixels at StartPoint (ResizeImage resamples).
                         layer.Expand();
@@ -406,15 +406,15 @@ namespace Brilator.Painter.Framework
             }
             else if ((this.size.Width != width) || (this.size.Height != height))
             {
-                int width2 = this.Width;
-                int height2 = this.Height;
-                float num3 = ((float) width) / ((float) this.size.Width);
-                float num4 = ((float) height) / ((float) this.size.Height);
+                int oldWidth = this.Width;
+                int oldHeight = this.Height;
+                float scaleX = ((float) width) / ((float) this.size.Width);
+                float scaleY = ((float) height) / ((float) this.size.Height);
                 foreach (Layer layer in this.layers)
                 {
                     if (layer.IsOpaqueLayer)
                     {
-                        this.size = new Size(width2, height2);
+                        this.size = new Size(oldWidth, oldHeight);
                         layer.Expand();
                         layer.ResizeImage(width, height);
                         this.size = new Size(width, height);
@@ -426,11 +426,11 @@ namespace Brilator.Painter.Framework
                     else
                     {
                         layer.Expand();
-                        layer.AllSize = new Size((int) (layer.AllSize.Width * num3), (int) (layer.AllSize.Height * num4));
+                        layer.AllSize = new Size((int) (layer.AllSize.Width * scaleX), (int) (layer.AllSize.Height * scaleY));
                         layer.ResizeImage(layer.AllSize.Width, layer.AllSize.Height);
-                        layer.Location = new Point((int) (layer.Location.X * num3), (int) (layer.Location.Y * num4));
-                        layer.ZeroPoint = new Point((int) (layer.ZeroPoint.X * num3), (int) (layer.ZeroPoint.Y * num4));
-                        layer.StartPoint = new Point((int) (layer.StartPoint.X * num3), (int) (layer.StartPoint.Y * num4));
+                        layer.Location = new Point((int) (layer.Location.X * scaleX), (int) (layer.Location.Y * scaleY));
+                        layer.ZeroPoint = new Point((int) (layer.ZeroPoint.X * scaleX), (int) (layer.ZeroPoint.Y * scaleY));
+                        layer.StartPoint = new Point((int) (layer.StartPoint.X * scaleX), (int) (layer.StartPoint.Y * scaleY));
                         layer.OnDocumentResize();
                         if (layer != this.selectedLayer)
                         {
