@@ -461,7 +461,7 @@ namespace Brilator.Painter.Framework
         {
             SdDocument document = new SdDocument(this);
             IFormatter formatter = new BinaryFormatter();
-            document.Version = 0x1;
+            document.Version = SdDocument.LatestVersion;
             formatter.Serialize(stream, document);
         }
 
