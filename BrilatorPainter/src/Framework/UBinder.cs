@@ -10,19 +10,18 @@ namespace Brilator.Painter.Framework
         {
             Type type = null;
             assemblyName = Assembly.GetExecutingAssembly().FullName;
-            string str = typeName;
-            if (str == null)
+            if (typeName == null)
             {
                 return type;
             }
-            if (!(str == "SmoothDraw.Storage.SdDocument"))
+            if (!(typeName == "SmoothDraw.Storage.SdDocument"))
             {
-                if (str == "SmoothDraw.Storage.SdLayer")
+                if (typeName == "SmoothDraw.Storage.SdLayer")
                 {
                     type = Type.GetType(string.Format("{0},{1}", "Brilator.Painter.Storage.SdLayer", assemblyName));
                     return type;
                 }
-                if (str == "SmoothDraw.Storage.SdBitmapLayer")
+                if (typeName == "SmoothDraw.Storage.SdBitmapLayer")
                 {
                     type = Type.GetType(string.Format("{0},{1}", "Brilator.Painter.Storage.SdBitmapLayer", assemblyName));
                     return type;
