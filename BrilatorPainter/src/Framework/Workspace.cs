@@ -371,20 +371,19 @@ namespace Brilator.Painter.Framework
         }
         public unsafe void Clear(Surface mask, Rectangle bound)
         {
-            Rectangle rcarr = bound;
-            int tmpX = rcarr.X;
-            int tmpY = rcarr.Y;
-            int width = rcarr.Width;
-            int height = rcarr.Height;
+            int tmpX = bound.X;
+            int tmpY = bound.Y;
+            int width = bound.Width;
+            int height = bound.Height;
             // Width and height are clipped to the mask size. For example, mask width 100, X 90 and
             // width 20 give width 10.
-            if (width + rcarr.X > mask.Width)
+            if (width + bound.X > mask.Width)
             {
-                width = mask.Width - rcarr.X;
+                width = mask.Width - bound.X;
             }
-            if (height + rcarr.Y > mask.Height)
+            if (height + bound.Y > mask.Height)
             {
-                height = mask.Height - rcarr.Y;
+                height = mask.Height - bound.Y;
             }
             // The mask and the bound use document coordinates. Destination rows and columns are
             // shifted by the layer ZeroPoint into workSurface.
@@ -409,25 +408,24 @@ namespace Brilator.Painter.Framework
                 Parallel.For(0, height, action);
             }
             // Touch applies the ZeroPoint shift itself, so it gets the unshifted bound.
-            Touch(rcarr);
+            Touch(bound);
         }
         public unsafe void ClearTransform(MemorySurface mask, Rectangle bound)
         {
-            Rectangle rcarr = bound;
             Point pZero = this.canvas.Document.SelectedLayer.ZeroPoint;
             // Unlike Clear(mask, bound), the ZeroPoint shift is applied to both the mask lookup
             // and the destination, and rows run sequentially.
-            int x = rcarr.X + pZero.X;
-            int y = rcarr.Y + pZero.Y;
-            int width = rcarr.Width;
-            int height = rcarr.Height;
-            if (width + rcarr.X > mask.Width)
+            int x = bound.X + pZero.X;
+            int y = bound.Y + pZero.Y;
+            int width = bound.Width;
+            int height = bound.Height;
+            if (width + bound.X > mask.Width)
             {
-                width = mask.Width - rcarr.X;
+                width = mask.Width - bound.X;
             }
-            if (height + rcarr.Y > mask.Height)
+            if (height + bound.Y > mask.Height)
             {
-                height = mask.Height - rcarr.Y;
+                height = mask.Height - bound.Y;
             }
             if (mask != null)
             {
@@ -442,7 +440,7 @@ namespace Brilator.Painter.Framework
                     }
                 }
             }
-            Touch(rcarr);
+            Touch(bound);
         }
         public void Clear(Rectangle rect)
         {
