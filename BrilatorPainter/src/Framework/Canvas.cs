@@ -685,8 +685,7 @@ namespace Brilator.Painter.Framework
         {
             // A new layer is added for the pasted pixels.
             layerPanel.AddLayerOperation();
-            var windowCenter = this.Workspace.GetWindowCenter();
-            var location = windowCenter;
+            var location = this.Workspace.GetWindowCenter();
             // The image is centred on the visible window, but never placed left of or above the
             // origin. With centre (400,300) and a 200x100 image it lands at (300,250). A 1000-wide
             // image gets X = 0.
