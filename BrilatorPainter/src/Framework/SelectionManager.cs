@@ -1251,7 +1251,7 @@ namespace Brilator.Painter.Framework
         {
           // A pixel counts as inside only when its blue channel is fully 255, so partially
           // selected antialiased edges are outside.
-          returnValue = (_mask.GetPixel((int)penState.X, (int)penState.Y).B == 255);
+          returnValue = (_mask.GetPixel((int)penState.X, (int)penState.Y).B == ALL_NUMBER_OF_COLOR);
         }
       }
 
