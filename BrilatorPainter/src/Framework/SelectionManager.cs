@@ -915,8 +915,7 @@ namespace Brilator.Painter.Framework
         this.FillStart();
         tempXor.Fill(Pixel.FromColor(Color.Black));
         FloodFill(x, y, tempXor);
-        Rectangle rectTemp = Bounds;
-        if (!rectTemp.IsEmpty)
+        if (!Bounds.IsEmpty)
         {
           UpdateRegion = Rectangle.Union(filter.DirtyRectangle, Bounds);
         }
