@@ -487,13 +487,13 @@ namespace Brilator.Painter.Painting
                 float radius = DrawDab(p0.x, p0.y, p0.p, color, angle);
                 // For the very first dab the returned value is one full spacing step, based on the
                 // radius that dab actually used after jitter.
-                t = (float)Math.Max(brush.MinSpacing, 2 * radius * brush.Spacing);
+                t = Math.Max(brush.MinSpacing, 2 * radius * brush.Spacing);
             }
             else
             {
                 float angle = (float)Math.Atan2(dy, dx);
-                dx /= (float)dxy;
-                dy /= (float)dxy;
+                dx /= dxy;
+                dy /= dxy;
                 //move one dab along stroke then draw until
                 //at end of stroke (note, t exceeds dxy at the end)
                 for (t = startT; t <= dxy; )
@@ -505,7 +505,7 @@ namespace Brilator.Painter.Painting
                         color, angle);
                     // The step is never less than MinSpacing, so a tiny radius or zero Spacing
                     // cannot stall the loop; a radius of 5 with Spacing 0.25 steps 2.5 pixels.
-                    t += (float)Math.Max(brush.MinSpacing, 2 * radius * brush.Spacing);
+                    t += Math.Max(brush.MinSpacing, 2 * radius * brush.Spacing);
                 }
                 // The overshoot past the segment end is returned so the next segment starts its
                 // first dab that far in, which keeps dab spacing even across segment joins.
@@ -924,7 +924,6 @@ namespace Brilator.Painter.Painting
             else
                 ddy = yEnd;
 
-            dy = (int)dy;
             if (dy >= ddy)
             {
                 return;
@@ -1076,16 +1075,16 @@ namespace Brilator.Painter.Painting
                 if (sy < 0)
                     v = 0;
                 else if (sy > ((surfheight - 1) << 16))
-                    v = (int)((surfheight - 1) << 16);
+                    v = (surfheight - 1) << 16;
                 else
-                    v = (int)sy;
+                    v = sy;
 
                 if (sx < 0)
                     u = 0;
                 else if (sx > ((surfwidth - 1) << 16))
-                    u = (int)((surfwidth - 1) << 16);
+                    u = (surfwidth - 1) << 16;
                 else
-                    u = (int)sx;
+                    u = sx;
 
                 x = (v >> 16) * surfwidth + (u >> 16);
 
@@ -1154,15 +1153,15 @@ namespace Brilator.Painter.Painting
                 if (sy < 0)
                     v = 0;
                 else if (sy > ((surfheight - 1) << 16))
-                    v = (int)((surfheight - 1) << 16);
+                    v = (surfheight - 1) << 16;
                 else
-                    v = (int)sy;
+                    v = sy;
                 if (sx < 0)
                     u = 0;
                 else if (sx > ((surfwidth - 1) << 16))
-                    u = (int)((surfwidth - 1) << 16);
+                    u = (surfwidth - 1) << 16;
                 else
-                    u = (int)sx;
+                    u = sx;
 
                 x = (v >> 16) * surfwidth + (u >> 16);
 
@@ -1353,7 +1352,7 @@ namespace Brilator.Painter.Painting
                             // so layer positions are shifted back by zeroPoint, as the dab path does.
                             if (!isUseSelection || (selectionBounds.Contains(col, row) && selection[row - zeroPoint.Y][col - zeroPoint.X].B == 255))
                             {
-                                float f = flow * (float)tipFunc.GetWeight(radius,
+                                float f = flow * tipFunc.GetWeight(radius,
                                     (float)MathX.Norm(col + 0.5f - x, row + 0.5f - y)) * 255;
                                 if ((int)f != 0)
                                 {
@@ -1482,7 +1481,7 @@ namespace Brilator.Painter.Painting
                     Pixel* d = surf[row];
                     for (int col = 0; col < surf.Width; col++)
                     {
-                        float f = flow * (float)tipFunc.GetWeight(radius, (float)MathX.Norm(col + 0.5f - x, row + 0.5f - y));
+                        float f = flow * tipFunc.GetWeight(radius, (float)MathX.Norm(col + 0.5f - x, row + 0.5f - y));
                         d->A = (byte)((float)d->A * f);
                         d++;
                     }
