@@ -393,14 +393,14 @@ namespace Brilator.Painter.Painting
             // Dab count along the spline is its chord length divided by the 4-pixel step, rounded;
             // a 10-pixel chord gives (int)(0.5 + 2.5) = 3 sub-segments, and 1 or fewer draws a
             // single straight segment.
-            int num = (int)(0.5 + Math.Sqrt((tempPoint[1].x - tempPoint[0].x) * (tempPoint[1].x - tempPoint[0].x) + (tempPoint[1].y - tempPoint[0].y) * (tempPoint[1].y - tempPoint[0].y)) / deltaInterpolate);
-            if (num <= 1)
+            int segmentCount = (int)(0.5 + Math.Sqrt((tempPoint[1].x - tempPoint[0].x) * (tempPoint[1].x - tempPoint[0].x) + (tempPoint[1].y - tempPoint[0].y) * (tempPoint[1].y - tempPoint[0].y)) / deltaInterpolate);
+            if (segmentCount <= 1)
                 startT = DrawLine(tempPoint[0], tempPoint[1], startT);
             else
             {
-                for (int i = 1; i <= num; i++)
+                for (int i = 1; i <= segmentCount; i++)
                 {
-                    ComputeBSpline3(ref bpM[0], ref bpM[1], ref bpM[2], ref bpM[3], ref tempPoint[1], i / (float)num);
+                    ComputeBSpline3(ref bpM[0], ref bpM[1], ref bpM[2], ref bpM[3], ref tempPoint[1], i / (float)segmentCount);
                     startT = DrawLine(tempPoint[0], tempPoint[1], startT);
                     tempPoint[0] = tempPoint[1];
                 }
@@ -440,20 +440,20 @@ namespace Brilator.Painter.Painting
             float d = (float)Math.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
             // Roughly one sub-segment per 8 pixels of chord length; chords under about 12 pixels
             // are drawn straight.
-            int num = (int)Math.Round(d / 8);
+            int segmentCount = (int)Math.Round(d / 8);
 
             PenPoint p0 = new PenPoint(x1, y1, p);
             PenPoint p1 = new PenPoint(x2, y2, p);
-            if (num <= 1)
+            if (segmentCount <= 1)
             {
                 startT = DrawLine(p0, p1, startT);
             }
             else
             {
                 PenPoint pStart = p0;
-                for (int i = 1; i <= num; i++)
+                for (int i = 1; i <= segmentCount; i++)
                 {
-                    float t = (float)i / num;
+                    float t = (float)i / segmentCount;
                     PenPoint pEnd = new PenPoint((float)MathX.Bezier(x1, cx1, cx2, x2, t),
                         (float)MathX.Bezier(y1, cy1, cy2, y2, t),
                         MathX.Saturate((float)MathX.Bezier(p, p, p, p, t)));
@@ -1411,7 +1411,7 @@ namespace Brilator.Painter.Painting
             // The sampling circle has a radius of half the dab width; maxDist is the squared
             // radius.
             float maxDist = (float)MathX.Sqr(surf.Width / 2f);
-            int num = 0;
+            int paintedCount = 0;
             int total = 0;
             for (int row = r.Top; row < r.Bottom; row++)
             {
@@ -1429,7 +1429,7 @@ namespace Brilator.Painter.Painting
                             p.G += t.G;
                             p.B += t.B;
                             p.A += t.A;
-                            num++;
+                            paintedCount++;
                         }
                         total++;
                     }
@@ -1437,14 +1437,14 @@ namespace Brilator.Painter.Painting
             }
 
             Pixel c = Pixel.Empty;
-            if (num > 0)
+            if (paintedCount > 0)
             {
                 // Alpha is averaged over every pixel in the circle, counting empty ones, while
                 // colour is averaged only over painted pixels, with rounding.
                 c.A = (byte)(p.A / total);
-                c.R = (byte)((p.R + num / 2) / num);
-                c.G = (byte)((p.G + num / 2) / num);
-                c.B = (byte)((p.B + num / 2) / num);
+                c.R = (byte)((p.R + paintedCount / 2) / paintedCount);
+                c.G = (byte)((p.G + paintedCount / 2) / paintedCount);
+                c.B = (byte)((p.B + paintedCount / 2) / paintedCount);
             }
 
             surf.Fill(c);
