@@ -493,7 +493,7 @@ namespace Brilator.Painter.Painting
             bshPencil.MinFlowPercent = 1.0f;
             brushes.Add(bshPencil);
             // Slot 0 of selectedBrush holds the default brush for the first category.
-            selectedBrush[0] = bshPencil;
+            selectedBrush[(int)BrushCategory.Brush] = bshPencil;
 
             Paintbrush bshWetInkPen = new Paintbrush();
             bshWetInkPen.Name = Resources.WetInkPen;
@@ -818,7 +818,7 @@ namespace Brilator.Painter.Painting
             bshSoftEraser.BlendType = BrushBlendType.Erase;
             brushes.Add(bshSoftEraser);
             // Slot 1 of selectedBrush holds the default eraser.
-            selectedBrush[1] = bshSoftEraser;
+            selectedBrush[(int)BrushCategory.Eraser] = bshSoftEraser;
 
 
             Paintbrush bshHardEraser =
