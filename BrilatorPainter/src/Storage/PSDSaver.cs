@@ -204,8 +204,8 @@ namespace Brilator.Painter.Storage
                         using (new LengthWriter(writer))
                         {
                             // Zero lengths mean no layer mask and no blending ranges are present.
-                            writer.Write((int)0); // Layer mask data 
-                            writer.Write((int)0);  	// Layer blending ranges 		
+                            writer.Write(0); // Layer mask data 
+                            writer.Write(0);  	// Layer blending ranges 		
 
                             long startPos = writer.BaseStream.Position;
                             writer.WritePascalString(layer.LayerName);
@@ -290,7 +290,7 @@ namespace Brilator.Painter.Storage
                 }	// using
 
                 // global layer mask info
-                writer.Write((int)0);
+                writer.Write(0);
 
             }	// using
 
