@@ -404,8 +404,7 @@ namespace Brilator.Painter.Storage
             if (s.Length > 255)
                 s = s.Substring(0, 255);
 
-            System.Text.Encoding ascii = System.Text.Encoding.Default;
-            byte[] name = ascii.GetBytes(s);
+            byte[] name = System.Text.Encoding.Default.GetBytes(s);
 
             long startPos = this.BaseStream.Position;
 
