@@ -284,7 +284,7 @@ namespace Brilator.Painter.Tools
         {
             // A click without any movement leaves bounds empty, so no fill happens.
             if (bounds != Rectangle.Empty)
-                using (Bitmap src = Workspace.WorkSurface.CreateWrapperBitmap() as Bitmap)
+                using (Bitmap src = Workspace.WorkSurface.CreateWrapperBitmap())
                 {
                     using (Graphics g = Graphics.FromImage(src))
                     {
