@@ -60,7 +60,7 @@ namespace Brilator.Painter.Tools
 				// With no mask, _oldSrcMask is cleared so the undo record holds no mask.
 				if (Workspace.Selection.Mask != null)
 				{
-					this._oldSrcMask = new MemorySurface((Surface)Workspace.Selection.Mask.SrcMaskSurface);
+					this._oldSrcMask = new MemorySurface(Workspace.Selection.Mask.SrcMaskSurface);
 				}
 				else
 				{
@@ -146,7 +146,7 @@ namespace Brilator.Painter.Tools
 		{
 			if (this.isPenDown && this.isMoveMode && !Workspace.Selection.IsAdd && !Workspace.Selection.IsSubstract && !Workspace.Selection.IsXOR)
 			{
-				Workspace.Selection.MoveSelection((float)penState.X - this.mouseDownPoint.X, (float)penState.Y - this.mouseDownPoint.Y, true);
+				Workspace.Selection.MoveSelection(penState.X - this.mouseDownPoint.X, penState.Y - this.mouseDownPoint.Y, true);
 			}
 
 
@@ -165,7 +165,7 @@ namespace Brilator.Painter.Tools
 				{
 					// The offset is truncated to whole pixels, so a drag under one pixel in each
 					// direction, such as 0.8, counts as a click and clears the selection.
-					if ((int)((float)penState.X - this.mouseDownPoint.X) == 0 && (int)((float)penState.Y - this.mouseDownPoint.Y) == 0)
+					if ((int)(penState.X - this.mouseDownPoint.X) == 0 && (int)(penState.Y - this.mouseDownPoint.Y) == 0)
 					{
 						Workspace.Selection.SelectNone();
 					}
@@ -236,7 +236,7 @@ namespace Brilator.Painter.Tools
 
 				if (Workspace.Selection.Mask != null)
 				{
-					this._oldSrcMask = new MemorySurface((Surface)Workspace.Selection.Mask.SrcMaskSurface);
+					this._oldSrcMask = new MemorySurface(Workspace.Selection.Mask.SrcMaskSurface);
 				}
 
 
