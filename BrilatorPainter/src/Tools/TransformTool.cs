@@ -160,14 +160,13 @@ namespace Brilator.Painter.Tools
             //inteerset for contentBounds and boundsWithTrans
             if (!Rectangle.Intersect(contentBounds, boundsWithTrans).IsEmpty && moveMask != null)
             {
-                Rectangle rect = contentBounds;
                 if (!Workspace.Selection.IsEmpty)
                 {
-                    Workspace.Clear(moveMask, rect);
+                    Workspace.Clear(moveMask, contentBounds);
                 }
                 else
                 {
-                    Workspace.ClearTransform(moveMask, rect);
+                    Workspace.ClearTransform(moveMask, contentBounds);
                 }
             }
 
@@ -775,14 +774,13 @@ namespace Brilator.Painter.Tools
             //inteerset for contentBounds and boundsWithTrans
             if (!Rectangle.Intersect(contentBounds, rect).IsEmpty && moveMask != null)
             {
-                Rectangle rektRect = contentBounds;
                 if (!Workspace.Selection.IsEmpty)
                 {
-                    Workspace.Clear(moveMask, rektRect);
+                    Workspace.Clear(moveMask, contentBounds);
                 }
                 else
                 {
-                    Workspace.ClearTransform(moveMask, rektRect);
+                    Workspace.ClearTransform(moveMask, contentBounds);
                 }
             }
 
@@ -858,14 +856,13 @@ namespace Brilator.Painter.Tools
             //inteerset for contentBounds and boundsWithTrans
             if (!Rectangle.Intersect(contentBounds, rect).IsEmpty && moveMask != null)
             {
-                Rectangle clearRect = contentBounds;
                 if (!Workspace.Selection.IsEmpty)
                 {
-                    Workspace.Clear(moveMask, clearRect);
+                    Workspace.Clear(moveMask, contentBounds);
                 }
                 else
                 {
-                    Workspace.ClearTransform(moveMask, clearRect);
+                    Workspace.ClearTransform(moveMask, contentBounds);
                 }
             }
 
@@ -1017,14 +1014,13 @@ namespace Brilator.Painter.Tools
             //inteerset for contentBounds and boundsWithTrans
             if (!Rectangle.Intersect(contentBounds, rect).IsEmpty && moveMask != null)
             {
-                Rectangle rerRect = contentBounds;
                 if (!Workspace.Selection.IsEmpty)
                 {
-                    Workspace.Clear(moveMask, rerRect);
+                    Workspace.Clear(moveMask, contentBounds);
                 }
                 else
                 {
-                    Workspace.ClearTransform(moveMask, rerRect);
+                    Workspace.ClearTransform(moveMask, contentBounds);
                 }
 
             }
@@ -1291,14 +1287,13 @@ namespace Brilator.Painter.Tools
             //inteerset for contentBounds and boundsWithTrans
             if (!Rectangle.Intersect(contentBounds, paintedBounds).IsEmpty && moveMask != null)
             {
-                Rectangle rArea = contentBounds;
                 if (!Workspace.Selection.IsEmpty)
                 {
-                    Workspace.Clear(moveMask, rArea);
+                    Workspace.Clear(moveMask, contentBounds);
                 }
                 else
                 {
-                    Workspace.ClearTransform(moveMask, rArea);
+                    Workspace.ClearTransform(moveMask, contentBounds);
                 }
 
             }
