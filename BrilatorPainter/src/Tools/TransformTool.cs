@@ -986,7 +986,7 @@ namespace Brilator.Painter.Tools
             // lastDragAngle back by it, so it is not lost. Example: a reference of 10° and a pen
             // at 12.7° give an elapse of 2.7, a rotation of 2°, and a new reference of 12.0°.
             // Motions under 1° rotate by 0 but still repaint.
-            float ang = (float)MathX.RadianToDegree((float)Math.Atan2(penState.Y - center.Y, penState.X - center.X));
+            float ang = MathX.RadianToDegree((float)Math.Atan2(penState.Y - center.Y, penState.X - center.X));
             float elapse = ang - lastDragAngle;
             float resultAngle = 0;
             if (Math.Abs(elapse) >= 1)
