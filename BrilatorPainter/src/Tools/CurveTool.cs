@@ -703,7 +703,7 @@ namespace Brilator.Painter.Tools
             PointF point = Workspace.Canvas.PaintWindow.ImageToView((PointF)rect.Location);
 
             System.Drawing.Rectangle rec = new System.Drawing.Rectangle((int)point.X, (int)point.Y, rect.Width, rect.Height);
-            ((System.Windows.Forms.Control)Workspace.Canvas.PaintWindow).Invalidate(rec);
+            Workspace.Canvas.PaintWindow.Invalidate(rec);
         }
 
         public override void OnPenUp(System.Windows.Forms.MouseEventArgs e, PenState penState)
@@ -829,7 +829,7 @@ namespace Brilator.Painter.Tools
                     PointF point = Workspace.Canvas.PaintWindow.ImageToView((PointF)rect.Location);
 
                     System.Drawing.Rectangle rec = new System.Drawing.Rectangle((int)point.X, (int)point.Y, rect.Width, rect.Height);
-                    ((System.Windows.Forms.Control)Workspace.Canvas.PaintWindow).Invalidate(rec);
+                    Workspace.Canvas.PaintWindow.Invalidate(rec);
                 }
             }
         }
