@@ -162,13 +162,13 @@ namespace Brilator.Painter.Tools
                     // font line so an empty box stays visible.
                     if (!isOver)
                     {
-                        SizeF westSize = g.MeasureString(((TextLayer)(Canvas.Document.SelectedLayer)).Content, _propertyCtrl.TextFont, bounds.Width, format);
+                        SizeF textSize = g.MeasureString(((TextLayer)(Canvas.Document.SelectedLayer)).Content, _propertyCtrl.TextFont, bounds.Width, format);
                         Pen pen = new Pen(Color.LightBlue);
                         pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
-                        g.DrawRectangle(pen, bounds.Location.X + Canvas.Document.SelectedLayer.ZeroPoint.X, bounds.Location.Y + Canvas.Document.SelectedLayer.ZeroPoint.Y, bounds.Width - 1, Math.Max(westSize.Height, _propertyCtrl.TextFont.Height));
+                        g.DrawRectangle(pen, bounds.Location.X + Canvas.Document.SelectedLayer.ZeroPoint.X, bounds.Location.Y + Canvas.Document.SelectedLayer.ZeroPoint.Y, bounds.Width - 1, Math.Max(textSize.Height, _propertyCtrl.TextFont.Height));
                         // Two extra pixels so the frame's bottom edge lies inside the invalidated
                         // and recorded area.
-                        bounds.Height = (int)Math.Max(westSize.Height, _propertyCtrl.TextFont.Height) + 2;
+                        bounds.Height = (int)Math.Max(textSize.Height, _propertyCtrl.TextFont.Height) + 2;
                         pen.Dispose();
                     }
                     brush.Dispose();
