@@ -666,9 +666,9 @@ namespace Brilator.Painter.Tools
                     Workspace.Selection.MoveSelection(
                                 (int)penState.X - mouseDownPoint.X,
                                 (int)penState.Y - mouseDownPoint.Y, false);
-                    Rectangle oldBounds = Workspace.Selection.Bounds;
-                    oldBounds.Location += (Size)Workspace.Canvas.Document.SelectedLayer.ZeroPoint;
-                    UpdateBounds(oldBounds);
+                    Rectangle newBounds = Workspace.Selection.Bounds;
+                    newBounds.Location += (Size)Workspace.Canvas.Document.SelectedLayer.ZeroPoint;
+                    UpdateBounds(newBounds);
 
                     
                 }
@@ -818,9 +818,9 @@ namespace Brilator.Painter.Tools
                 // An arrow key has no pen-up, so the move is completed at once.
                 Workspace.Selection.MoveSelectionCompleted(true);
 
-                Rectangle oldBounds = Workspace.Selection.Bounds;
-                oldBounds.Location += (Size)Workspace.Canvas.Document.SelectedLayer.ZeroPoint;
-                UpdateBounds(oldBounds);
+                Rectangle newBounds = Workspace.Selection.Bounds;
+                newBounds.Location += (Size)Workspace.Canvas.Document.SelectedLayer.ZeroPoint;
+                UpdateBounds(newBounds);
 
                 Canvas.UndoManager.ClearRedos(); // 清空重做区
                 redoStack.Clear();
