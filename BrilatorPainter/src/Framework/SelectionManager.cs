@@ -1156,7 +1156,7 @@ namespace Brilator.Painter.Framework
       // Step budget for the trace: once the traced outline holds more points than the surface has
       // pixels, the walk is treated as runaway, and the points are discarded so that no polygon is
       // produced.
-      int tempCount3 = outline.Width * outline.Height;
+      int maxOutlinePoints = outline.Width * outline.Height;
 
       while (!complete && !tempJudge)
       {
@@ -1184,7 +1184,7 @@ namespace Brilator.Painter.Framework
             {
               complete = true;
             }
-            if (tempOutline.Count > tempCount3)
+            if (tempOutline.Count > maxOutlinePoints)
             {
               tempJudge = true;
               tempOutline.Clear();
