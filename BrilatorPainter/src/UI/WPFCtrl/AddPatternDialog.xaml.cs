@@ -63,36 +63,35 @@ namespace Brilator.Painter.UI.WPFCtrl
             // trigger the invalid-name message.
             if (this.TagText.Text != "")
             {
-                string[] array = this.TagText.Text.Split(new char[]
+                string[] tags = this.TagText.Text.Split(new char[]
 				{
 					' '
 				});
-                Photo photo = (Photo)this.ImageListViewOfPattern.SelectedItem;
-                string[] array2 = array;
-                for (int i = 0; i < array2.Length; i++)
+                Photo selected = (Photo)this.ImageListViewOfPattern.SelectedItem;
+                for (int i = 0; i < tags.Length; i++)
                 {
-                    string text = array2[i];
-                    if (text.Trim().Length == 0)
+                    string tag = tags[i];
+                    if (tag.Trim().Length == 0)
                     {
-                        this.ImageListViewOfPattern.SelectedItem = text;
+                        this.ImageListViewOfPattern.SelectedItem = tag;
                         this.TagText.Text = "";
                         MessageWindow.Show("素材名称无效", Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                         return;
                     }
                     // Tags are stored trimmed and duplicates are skipped.
-                    if (!photo.TagList.Contains(text.Trim()))
+                    if (!selected.TagList.Contains(tag.Trim()))
                     {
-                        photo.TagList.Add(text.Trim());
+                        selected.TagList.Add(tag.Trim());
                     }
                 }
             }
             // Every image must carry at least one tag before anything is saved; the first untagged
             // one is selected to show the user.
-            foreach (Photo photo2 in this.patternImages)
+            foreach (Photo pattern in this.patternImages)
             {
-                if (photo2.TagList.Count == 0)
+                if (pattern.TagList.Count == 0)
                 {
-                    this.ImageListViewOfPattern.SelectedItem = photo2;
+                    this.ImageListViewOfPattern.SelectedItem = pattern;
                     this.TagText.Text = "";
                     MessageWindow.Show("每个素材都需要添加标签", Properties.Resources.MessageBoxTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                     return;
@@ -100,23 +99,22 @@ namespace Brilator.Painter.UI.WPFCtrl
             }
             if (this.ImageListViewOfPattern.SelectedItem != null)
             {
-                Photo photo3 = (Photo)this.ImageListViewOfPattern.SelectedItem;
+                Photo selected = (Photo)this.ImageListViewOfPattern.SelectedItem;
                 // TagText is empty here whenever the first block ran to the end, because each
                 // branch above either returns or leaves it unchanged; this block adds tags typed
                 // after a rejection.
                 if (this.TagText.Text != "")
                 {
-                    string[] array3 = this.TagText.Text.Split(new char[]
+                    string[] tags = this.TagText.Text.Split(new char[]
 					{
 						' '
 					});
-                    string[] array4 = array3;
-                    for (int j = 0; j < array4.Length; j++)
+                    for (int j = 0; j < tags.Length; j++)
                     {
-                        string text2 = array4[j];
-                        if (text2.Trim() != "" && !photo3.TagList.Contains(text2.Trim()))
+                        string tag = tags[j];
+                        if (tag.Trim() != "" && !selected.TagList.Contains(tag.Trim()))
                         {
-                            photo3.TagList.Add(text2.Trim());
+                            selected.TagList.Add(tag.Trim());
                         }
                     }
                     this.TagText.Text = "";
@@ -130,20 +128,20 @@ namespace Brilator.Painter.UI.WPFCtrl
                     // Files go under the user's documents folder; if the folder does not exist,
                     // FileStream throws and the catch below ends saving and reports the error.
                     string path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brilator\\CoolPaint\\CustomPattern");
-                    foreach (Photo photo4 in this.patternImages)
+                    foreach (Photo pattern in this.patternImages)
                     {
                         // The output name keeps only the source name without its extension, so two
                         // images with the same base name overwrite one file.
-                        string text3 = path + "\\" + Path.GetFileNameWithoutExtension(photo4.Name) + ".htp";
-                        fileStream = new FileStream(text3, FileMode.Create);
-                        Bitmap bitmap = new Bitmap(photo4.FullPath);
-                        PatternFileDoc obj = new PatternFileDoc(bitmap, photo4.TagList);
+                        string patternPath = path + "\\" + Path.GetFileNameWithoutExtension(pattern.Name) + ".htp";
+                        fileStream = new FileStream(patternPath, FileMode.Create);
+                        Bitmap bitmap = new Bitmap(pattern.FullPath);
+                        PatternFileDoc patternDoc = new PatternFileDoc(bitmap, pattern.TagList);
                         IFormatter formatter = new BinaryFormatter();
-                        formatter.Serialize(fileStream, obj);
+                        formatter.Serialize(fileStream, patternDoc);
                         fileStream.Dispose();
                         // Added only after serialization succeeds, so a failure stops the loop and
                         // leaves later images out of NewPattern.
-                        this.patternWindow.NewPattern.Add(text3);
+                        this.patternWindow.NewPattern.Add(patternPath);
                     }
                 }
                 catch (System.Exception ex)
@@ -186,24 +184,23 @@ namespace Brilator.Painter.UI.WPFCtrl
             {
                 if (this.TagText.Text != "")
                 {
-                    string[] array = this.TagText.Text.Split(new char[]
+                    string[] tags = this.TagText.Text.Split(new char[]
 					{
 						' '
 					});
-                    string[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++)
+                    for (int i = 0; i < tags.Length; i++)
                     {
-                        string text = array2[i];
-                        if (text.Trim() != "" && !this.oldSelectPattern.TagList.Contains(text.Trim()))
+                        string tag = tags[i];
+                        if (tag.Trim() != "" && !this.oldSelectPattern.TagList.Contains(tag.Trim()))
                         {
-                            this.oldSelectPattern.TagList.Add(text.Trim());
+                            this.oldSelectPattern.TagList.Add(tag.Trim());
                         }
                     }
                 }
                 this.TagText.Text = "";
-                foreach (string current in photo.TagList)
+                foreach (string tag in photo.TagList)
                 {
-                    this.TagText.Text += current;
+                    this.TagText.Text += tag;
                     this.TagText.Text += ' ';
                 }
                 this.TagText.Text = this.TagText.Text.TrimEnd(' ');
@@ -275,20 +272,19 @@ namespace Brilator.Painter.UI.WPFCtrl
             // takes the selection.
             if (this.ImageListViewOfPattern.SelectedItem != null)
             {
-                Photo photo2 = (Photo)this.ImageListViewOfPattern.SelectedItem;
+                Photo selected = (Photo)this.ImageListViewOfPattern.SelectedItem;
                 if (this.TagText.Text != "")
                 {
-                    string[] array = this.TagText.Text.Split(new char[]
+                    string[] tags = this.TagText.Text.Split(new char[]
 					{
 						' '
 					});
-                    string[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++)
+                    for (int i = 0; i < tags.Length; i++)
                     {
-                        string text = array2[i];
-                        if (!photo2.TagList.Contains(text.Trim()))
+                        string tag = tags[i];
+                        if (!selected.TagList.Contains(tag.Trim()))
                         {
-                            photo2.TagList.Add(text.Trim());
+                            selected.TagList.Add(tag.Trim());
                         }
                     }
                     this.TagText.Text = "";
