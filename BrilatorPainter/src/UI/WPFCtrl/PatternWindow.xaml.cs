@@ -158,7 +158,8 @@ namespace Brilator.Painter.UI.WPFCtrl
                 }
 
                 // Subfolders are walked breadth first. A list is created the first time a folder
-                // name is seen so that line 191 can add to it.
+                // name is seen so that the file loop above can add to it
+                // (allDirPhoto[dequeueDirInfo.Name]).
                 foreach (var subDirInfo in subDirectoriesInfo)
                 {
                     if (subDirInfo.Exists)
@@ -687,7 +688,8 @@ namespace Brilator.Painter.UI.WPFCtrl
                         foreach (var temp in allDirPhoto[dirInfo.Name])
                         {
                             // Adding to subRoot's own list during its first pass is safe here only
-                            // because that list was empty when it was checked at line 682.
+                            // because that list was empty when the first test of this method
+                            // checked it.
                             allDirPhoto[subRoot.Name].Add(temp);
                         }
                     }
