@@ -10,14 +10,14 @@ namespace Brilator.Painter.UI.WPFCtrl
                               object parameter, System.Globalization.CultureInfo culture)
         {
             // The value must unbox as an int or the cast throws. Only 0 gives true.
-            return ((int)value) == 0 ? true : false;
+            return ((int)value) == PropertyCtrl.TextAlignment.Left ? true : false;
         }
 
         public object ConvertBack(object value, Type targetType,
                                   object parameter, System.Globalization.CultureInfo culture)
         {
             // Always returns 0, whatever value arrives.
-            return 0;
+            return PropertyCtrl.TextAlignment.Left;
         }
     }
 }

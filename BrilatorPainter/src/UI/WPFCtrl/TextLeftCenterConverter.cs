@@ -10,14 +10,14 @@ namespace Brilator.Painter.UI.WPFCtrl
                               object parameter, System.Globalization.CultureInfo culture)
         {
             // The value must unbox as an int or the cast throws. Only 1 gives true.
-            return ((int)value) == 1 ? true : false;
+            return ((int)value) == PropertyCtrl.TextAlignment.Center ? true : false;
         }
 
         public object ConvertBack(object value, Type targetType,
                                   object parameter, System.Globalization.CultureInfo culture)
         {
             // Always returns 1, whatever value arrives.
-            return 1;
+            return PropertyCtrl.TextAlignment.Center;
         }
     }
 }

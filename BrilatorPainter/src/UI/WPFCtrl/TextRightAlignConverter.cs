@@ -10,14 +10,14 @@ namespace Brilator.Painter.UI.WPFCtrl
                               object parameter, System.Globalization.CultureInfo culture)
         {
             // The value must unbox as an int or the cast throws. Only 2 gives true.
-            return ((int)value) == 2 ? true : false;
+            return ((int)value) == PropertyCtrl.TextAlignment.Right ? true : false;
         }
 
         public object ConvertBack(object value, Type targetType,
                                   object parameter, System.Globalization.CultureInfo culture)
         {
             // Always returns 2, whatever value arrives.
-            return 2;
+            return PropertyCtrl.TextAlignment.Right;
         }
     }
 }
