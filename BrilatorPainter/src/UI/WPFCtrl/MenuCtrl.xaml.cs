@@ -454,7 +454,7 @@ namespace Brilator.Painter.UI.WPFCtrl
             {
                 // Exactly one of the two images is visible, so the enabled and disabled icons
                 // never overlap.
-                if ((bool)this.UndoItem.IsEnabled)
+                if (this.UndoItem.IsEnabled)
                 {
                     this.UndoImage.Visibility = System.Windows.Visibility.Visible;
                     this.UndoImageDisable.Visibility = System.Windows.Visibility.Collapsed;
@@ -471,7 +471,7 @@ namespace Brilator.Painter.UI.WPFCtrl
         {
             if (this.RedoImage != null && this.RedoImageDisable != null)
             {
-                if ((bool)this.RedoItem.IsEnabled)
+                if (this.RedoItem.IsEnabled)
                 {
                     this.RedoImage.Visibility = System.Windows.Visibility.Visible;
                     this.RedoImageDisable.Visibility = System.Windows.Visibility.Collapsed;
