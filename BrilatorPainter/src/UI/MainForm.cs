@@ -632,9 +632,9 @@ namespace Brilator.Painter.UI
         }
         protected override void OnKeyUp(KeyEventArgs e)
         {
-            // 16 and 18 are the Shift and Alt key codes. Releasing Shift while both keys had set
-            // XOR leaves Alt held, so the mode falls back to subtract.
-            if (e.KeyValue == 16)//shift
+            // ShiftKey and Menu are the Shift and Alt key codes. Releasing Shift while both keys had
+            // set XOR leaves Alt held, so the mode falls back to subtract.
+            if (e.KeyValue == (int)Keys.ShiftKey)//shift
             {
                 if (IsSelectionTool())
                 {
@@ -646,7 +646,7 @@ namespace Brilator.Painter.UI
                     isNotShiftUp = false;
                 }
             }
-            else if (e.KeyValue == 18)//alt
+            else if (e.KeyValue == (int)Keys.Menu)//alt
             {
                 if (IsSelectionTool())
                 {
