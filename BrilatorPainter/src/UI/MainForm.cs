@@ -593,9 +593,8 @@ namespace Brilator.Painter.UI
         /// </summary>
         private void PaintWindow_DragDrop(object sender, DragEventArgs e)
         {
-            Array array = ((Array)(e.Data.GetData(DataFormats.FileDrop)));
             // Only the first of several dropped files is opened.
-            string fileName = ((string[])(array))[0];
+            string fileName = ((string[])e.Data.GetData(DataFormats.FileDrop))[0];
             documentManager.DoOpen(fileName);
         }
         protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, Keys keyData)
