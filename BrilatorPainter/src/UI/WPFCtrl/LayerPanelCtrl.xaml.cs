@@ -574,15 +574,15 @@ namespace Brilator.Painter.UI.WPFCtrl
         {
             showMenu.Visibility = Visibility.Collapsed;
             showLayer.Visibility = Visibility.Collapsed;
-            LayerPanelItemCtrl obj = sender as LayerPanelItemCtrl;
-            Framework.Layer ll = this.GetLayerFromShowBuutton();
-            if (!ll.Visible)
+            LayerPanelItemCtrl item = sender as LayerPanelItemCtrl;
+            Framework.Layer layer = this.GetLayerFromShowBuutton();
+            if (!layer.Visible)
             {
-                obj.UnShown.Visibility = Visibility.Visible;
+                item.UnShown.Visibility = Visibility.Visible;
             }
             else
             {
-                obj.UnShown.Visibility = Visibility.Hidden;
+                item.UnShown.Visibility = Visibility.Hidden;
             }
             
         }
@@ -593,20 +593,20 @@ namespace Brilator.Painter.UI.WPFCtrl
         /// </summary>
         void retItem_MouseEnter(object sender, MouseEventArgs e)
         {
-            LayerPanelItemCtrl obj = sender as LayerPanelItemCtrl;
+            LayerPanelItemCtrl item = sender as LayerPanelItemCtrl;
             if (showMenu.Parent != null && showLayer.Parent != null)
             {
                 (showMenu.Parent as Grid).Children.Remove(showMenu);
                 (showLayer.Parent as Grid).Children.Remove(showLayer);
             }
-            obj.layerGrid.Children.Add(showMenu);
-            obj.layerGrid.Children.Add(showLayer);
+            item.layerGrid.Children.Add(showMenu);
+            item.layerGrid.Children.Add(showLayer);
            
 
-            Framework.Layer ll = this.GetLayerFromShowBuutton();
-            SynLayerShowState(ll.Visible);
+            Framework.Layer layer = this.GetLayerFromShowBuutton();
+            SynLayerShowState(layer.Visible);
             // Stencil layers are given neither a menu nor a visibility toggle.
-            if (ll.IsStencil)
+            if (layer.IsStencil)
             {
                 this.showMenu.Visibility = Visibility.Hidden;
                 this.showLayer.Visibility = Visibility.Hidden;
@@ -1244,14 +1244,14 @@ namespace Brilator.Painter.UI.WPFCtrl
                     break;
             }
 
-            // The owner handle is expected to belong to a MainForm. If it does not, o will be
-            // null.
+            // The owner handle is expected to belong to a MainForm. If it does not, mainForm will
+            // be null.
             WindowInteropHelper wnd = new WindowInteropHelper(this);
-            MainForm o = System.Windows.Forms.Control.FromHandle(wnd.Owner) as MainForm;
+            MainForm mainForm = System.Windows.Forms.Control.FromHandle(wnd.Owner) as MainForm;
             if (preKeys == System.Windows.Forms.Keys.Control && keys != System.Windows.Forms.Keys.None && (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)))
-                o.ProcessKeyDown(preKeys, System.Windows.Forms.Keys.ShiftKey, keys);
+                mainForm.ProcessKeyDown(preKeys, System.Windows.Forms.Keys.ShiftKey, keys);
             else
-                o.ProcessKeyDown(preKeys, keys);
+                mainForm.ProcessKeyDown(preKeys, keys);
 
             e.Handled = true;
         }
@@ -1260,8 +1260,8 @@ namespace Brilator.Painter.UI.WPFCtrl
         private void layerWarp_Activated(object sender, EventArgs e)
         {
             WindowInteropHelper wnd = new WindowInteropHelper(this);
-            MainForm o = System.Windows.Forms.Control.FromHandle(wnd.Owner) as MainForm;
-            o.ShowSelection();
+            MainForm mainForm = System.Windows.Forms.Control.FromHandle(wnd.Owner) as MainForm;
+            mainForm.ShowSelection();
         }
 
 
