@@ -115,7 +115,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                     {
                         // The extension test is case-sensitive, so a file ending in ".HTP" is
                         // skipped rather than loaded.
-                        if (fileInfo.Exists && Path.GetExtension(fileInfo.FullName).ToString() == PatternFileDoc.DOC_EXTENSION)
+                        if (fileInfo.Exists && Path.GetExtension(fileInfo.FullName) == PatternFileDoc.DOC_EXTENSION)
                         {
                             stream = fileInfo.OpenRead();
                             var typeData = formatter.Deserialize(stream) as PatternFileDoc;
@@ -196,7 +196,7 @@ namespace Brilator.Painter.UI.WPFCtrl
             {
                 try
                 {
-                    if (fileInfo.Exists && Path.GetExtension(fileInfo.FullName).ToString() == PatternFileDoc.DOC_EXTENSION)
+                    if (fileInfo.Exists && Path.GetExtension(fileInfo.FullName) == PatternFileDoc.DOC_EXTENSION)
                     {
                         stream = fileInfo.OpenRead();
                         var typeData = formatter.Deserialize(stream) as PatternFileDoc;
