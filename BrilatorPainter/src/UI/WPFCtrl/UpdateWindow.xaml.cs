@@ -111,7 +111,7 @@ namespace Brilator.Painter.UI.WPFCtrl
             {
                 switch((int) wParam)
                 {
-                    case 1003:
+                    case (int)MSG_DOWNLOAD.NOTIFY_DOWNLOAD_PROGRESS:
                         {
                             DOWNLOAD_PROGRESS_STRU dpg = new DOWNLOAD_PROGRESS_STRU();
                             Type typeDpg = dpg.GetType();
@@ -121,18 +121,18 @@ namespace Brilator.Painter.UI.WPFCtrl
                             DownProgress.Value = (int)(value * 100);
                         }
                         break;
-                    case 1004:
+                    case (int)MSG_DOWNLOAD.NOTIFY_DOWNLOADING_FILENAME:
                         if (lParam != IntPtr.Zero)
                         {
                             byte[] aa = new byte[256];
                             System.Runtime.InteropServices.Marshal.Copy(lParam, aa, 0, 255);
                         }
                         break;
-                    case 1005:
+                    case (int)MSG_DOWNLOAD.NOTIFY_DOWNLOAD_FILE_FAIL:
                         progressText.Text = Properties.Resources.Update_Download_Fail;
                        ReDownload.IsEnabled = true;
                         break;
-                    case 1008:
+                    case (int)MSG_DOWNLOAD.NOTIFY_FINISH_UPDATE:
                         {
                             if (lParam != IntPtr.Zero)
                             {
@@ -143,7 +143,7 @@ namespace Brilator.Painter.UI.WPFCtrl
                             }
                         }
                         break;
-                    case 1006:
+                    case (int)MSG_DOWNLOAD.NOTIFY_VERIFY_FILE_FAIL:
                         progressText.Text = Properties.Resources.Update_Download_Fail;
                         ReDownload.IsEnabled = true;
                         break;
