@@ -38,10 +38,7 @@ namespace MyLib.Pix32.Effects
 		{
 			// The GPU path processes the whole surface from Scan0 with 4 bytes per pixel and
 			// ignores srcOffset and dstDirtyRect.
-			if(Filter.Is_Use_Ocl
-				&& srcOffset.IsEmpty
-				&& src.Width == dst.Width && src.Height == dst.Height
-				&& dstDirtyRect == new Rectangle(0, 0, dst.Width, dst.Height))
+			if(CanUseGpu(src, srcOffset, dst, dstDirtyRect))
 				Filter.oclImageBrightnessContrastKernel(
 					(IntPtr)src.Scan0,
 					(IntPtr)dst.Scan0,

@@ -102,6 +102,15 @@ namespace MyLib.Pix32.Effects
 		public void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect);
 
 		/// <summary>
+		/// The GPU kernels work on whole surfaces from Scan0, so they are used only while OpenCL is on
+		/// and the call covers the whole of two same-sized surfaces with no source offset.
+		/// </summary>
+		protected static bool CanUseGpu(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect)
+		{
+			return Filter.Is_Use_Ocl && srcOffset.IsEmpty && src.Size == dst.Size && dstDirtyRect == dst.Bounds;
+		}
+
+		/// <summary>
 		/// The default does nothing, so an effect that does not override this overload leaves dst
 		/// untouched when a selection is used.
 		/// </summary>

@@ -30,10 +30,7 @@ namespace MyLib.Pix32.Effects
 		public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect)
 		{
 			// The GPU gamma kernel takes a second float that is always passed as 0.
-			if(Filter.Is_Use_Ocl
-				&& srcOffset.IsEmpty
-				&& src.Width == dst.Width && src.Height == dst.Height
-				&& dstDirtyRect == new Rectangle(0, 0, dst.Width, dst.Height))
+			if(CanUseGpu(src, srcOffset, dst, dstDirtyRect))
 				Filter.oclImageGammaKernel(
 					(IntPtr)src.Scan0,
 					(IntPtr)dst.Scan0,

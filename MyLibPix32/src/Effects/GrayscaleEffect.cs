@@ -23,10 +23,7 @@ namespace MyLib.Pix32.Effects
         unsafe 
         public override void Apply(Surface src, Point srcOffset, Surface dst, Rectangle dstDirtyRect)
         {
-			if(Filter.Is_Use_Ocl
-				&& srcOffset.IsEmpty
-				&& src.Width == dst.Width && src.Height == dst.Height
-				&& dstDirtyRect == new Rectangle(0, 0, dst.Width, dst.Height))
+			if(CanUseGpu(src, srcOffset, dst, dstDirtyRect))
 				Filter.oclImageGrayKernel(
 					(IntPtr)src.Scan0,
 					(IntPtr)dst.Scan0,

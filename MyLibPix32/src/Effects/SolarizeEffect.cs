@@ -25,10 +25,7 @@ namespace MyLib.Pix32.Effects
 			// Ticks are 100 ns, so dividing the elapsed ticks by 10000 gives milliseconds; for
 			// example 52000 ticks is 5 ms.
 			long t0 = System.DateTime.Now.Ticks;
-			if(Filter.Is_Use_Ocl
-				&& srcOffset.IsEmpty
-				&& src.Width == dst.Width && src.Height == dst.Height
-				&& dstDirtyRect == new Rectangle(0, 0, dst.Width, dst.Height))
+			if(CanUseGpu(src, srcOffset, dst, dstDirtyRect))
 				Filter.oclImageSolarizeKernel(
 					(IntPtr)src.Scan0,
 					(IntPtr)dst.Scan0,
