@@ -1459,11 +1459,11 @@ namespace Brilator.Painter.Painting
                 Pixel* p = surf[row];
                 // The texture tiles by position on the canvas; its red channel becomes the dab's
                 // alpha.
-                Pixel* t = texSurf[((top + row) % texSurf.Height + texSurf.Height) % texSurf.Height];
+                Pixel* t = texSurf[MathX.Wrap(top + row, texSurf.Height)];
                 for (int col = 0; col < surf.Width; col++)
                 {
                     *p = color;
-                    p->A = t[((left + col) % texSurf.Width + texSurf.Width) % texSurf.Width].R;
+                    p->A = t[MathX.Wrap(left + col, texSurf.Width)].R;
                     p++;
                 }
             }));
