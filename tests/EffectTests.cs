@@ -315,5 +315,20 @@ namespace PainterTests
                     Assert.Equal(new Pixel(255, 100, 0, 49).Argb.ToString("X8"), dst[x, 0].Argb.ToString("X8"));
             }
         }
+
+        // The masked overload with no mask colorizes the whole dirty rectangle, not just copies src.
+        [Fact]
+        public void Colorize_WithNullMask_ColorizesTheDirtyRect()
+        {
+            var fx = new ColorizeEffect();
+            ((ColorParamter)fx.Parameters[0]).Value = Color.FromArgb(255, 128, 0, 255);
+            using (var src = new MemorySurface(2, 1))
+            using (var dst = new MemorySurface(2, 1))
+            {
+                src.Fill(new Pixel(255, 200, 100, 50));
+                fx.Apply(src, Point.Empty, dst, dst.Bounds, null, dst.Bounds);
+                Assert.Equal(new Pixel(255, 100, 0, 49).Argb.ToString("X8"), dst[1, 0].Argb.ToString("X8"));
+            }
+        }
     }
 }

@@ -11,8 +11,8 @@
  *                       AboutWindow.CallBackCheckVersion); 0 takes the "no update" path.
  *   HC_DownLoadTopVersion  the return value is ignored; UpdateWindow.WndProc shows the failure
  *                       when message BRILATOR_UPG_MSG (7723) arrives with wParam 1005.
- * The callers pass StringBuilders of default capacity (16), so at most 15 characters are
- * written into each.
+ * The callers pass StringBuilders of capacity 1024; this stand-in writes at most 15 characters
+ * into each.
  */
 #include <string.h>
 

@@ -452,14 +452,14 @@ namespace Brilator.Painter.Framework
 
         public void ResizeImage(int width, int height)
         {
+            // If the size is the same as before, the method returns before deactivating the tool,
+            // committing work or adding an undo step.
+            if (width == document.Width && height == document.Height) return;
             if (currentTool is CurveTool || currentTool is TransformTool || currentTool is MoveToolV2)
             {
                 currentTool.OnDeactivate();
             }
 
-            // If the size is the same as before, the method returns before committing work or
-            // adding an undo step.
-            if (width == document.Width && height == document.Height) return;
             CommitToolChanges();
             undoManager.AddRecord(new ModifyDocumentUndoRecord(document));
             document.ResizeImage(width, height);

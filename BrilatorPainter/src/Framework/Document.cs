@@ -184,7 +184,7 @@ namespace Brilator.Painter.Framework
                 }
                 if (layer.IsOpaqueLayer)
                 {
-                    this.SelectedLayer.BlendFilter.Apply(this.SelectedBitmapLayer.Surface.SubSurface(new Rectangle(this.selectedLayer.ZeroPoint.X, this.selectedLayer.ZeroPoint.Y, layer.Size.Width - 1, layer.Size.Height - 1)), Point.Empty, layer.Surface, layer.Bounds);
+                    this.SelectedLayer.BlendFilter.Apply(this.SelectedBitmapLayer.Surface.SubSurface(new Rectangle(this.selectedLayer.ZeroPoint.X, this.selectedLayer.ZeroPoint.Y, layer.Size.Width, layer.Size.Height)), Point.Empty, layer.Surface, layer.Bounds);
                 }
                 else
                 {
@@ -201,7 +201,7 @@ namespace Brilator.Painter.Framework
                     {
                         x += this.selectedLayer.AllSize.Width - this.selectedLayer.ZeroPoint.X;
                     }
-                    if (layer.StartPoint.X > this.selectedLayer.ZeroPoint.X)
+                    if (layer.ZeroPoint.X > this.selectedLayer.ZeroPoint.X)
                     {
                         x += layer.ZeroPoint.X;
                         mergedZeroPoint.X = layer.ZeroPoint.X;
@@ -223,7 +223,7 @@ namespace Brilator.Painter.Framework
                     {
                         y += this.selectedLayer.AllSize.Height - this.selectedLayer.ZeroPoint.Y;
                     }
-                    if (layer.StartPoint.Y > this.selectedLayer.ZeroPoint.Y)
+                    if (layer.ZeroPoint.Y > this.selectedLayer.ZeroPoint.Y)
                     {
                         y += layer.ZeroPoint.Y;
                         mergedZeroPoint.Y = layer.ZeroPoint.Y;
@@ -453,6 +453,7 @@ namespace Brilator.Painter.Framework
                 layer.Dispose();
             }
             this.layers.Clear();
+            this.selectedLayer = null;
             this.CreateDefaultLayers();
             this.workspace.Reset();
         }

@@ -280,6 +280,7 @@ namespace Brilator.Painter.Tools
             landPositiveScale = lengPositiveScale = false;
             isLandTrans = landAndLeng = true;
             translateX = translateY = 0;
+            isFlipX = isFlipY = false;
         }
         /// <summary>
         /// update menu state

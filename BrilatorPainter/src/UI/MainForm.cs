@@ -2383,11 +2383,11 @@ namespace Brilator.Painter.UI
             Version v = new Version(Application.ProductVersion);
             string version = string.Format("{0}.{1}.{2}", v.Major, v.Minor, v.Build);
 
-            StringBuilder topVersion = new StringBuilder();
-            StringBuilder downloadUrl = new StringBuilder();
-            StringBuilder fileName = new StringBuilder();
-            StringBuilder fileSize = new StringBuilder();
-            StringBuilder checkSum = new StringBuilder();
+            StringBuilder topVersion = new StringBuilder(1024);
+            StringBuilder downloadUrl = new StringBuilder(1024);
+            StringBuilder fileName = new StringBuilder(1024);
+            StringBuilder fileSize = new StringBuilder(1024);
+            StringBuilder checkSum = new StringBuilder(1024);
 
             // The delegate is kept in a field because CallBackCheckVersion must call EndInvoke on
             // the same instance. BeginInvoke on it runs the native check on a thread-pool thread.

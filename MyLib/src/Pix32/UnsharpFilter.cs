@@ -73,8 +73,8 @@ namespace MyLib.Pix32
 
 		protected override unsafe void ApplyCore(Surface src, Surface dst, MemorySurface selectionMask, Rectangle selectionBounds)
 		{
-			// Pixels outside the mask keep whatever the blur wrote into dst, so unselected pixels
-			// come out blurred rather than unchanged.
+			// The masked blur writes only selected pixels into dst, so pixels outside the mask are
+			// left as they were.
 			gfilter.Apply(src, dst, selectionMask, selectionBounds);
 
 			int am = (int)(this.amount * 256);

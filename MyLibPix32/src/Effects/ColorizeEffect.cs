@@ -70,10 +70,10 @@ namespace MyLib.Pix32.Effects
 									ms[y][x] = nullPixel;
 							}
 						});
-					// The colorized layer is composited only when a mask exists; with a null mask,
-					// dst keeps the plain source copy.
-					Bf.Apply (ms, dst, new Point(dstDirtyRect.X, dstDirtyRect.Y));
 				}
+				// The colorized layer is composited with or without a mask; a null mask clears
+				// nothing, so the whole dirty rectangle is colorized.
+				Bf.Apply (ms, dst, new Point(dstDirtyRect.X, dstDirtyRect.Y));
 				dstTrim.CopyFrom (srcTrim, new Pixel(255,0,0,0));
 				// ms is created here and must be disposed here.
 				ms.Dispose ();

@@ -399,8 +399,9 @@ namespace MyLib.Pix32.UI
 
         public void ResizeCanvas(int w, int h)
         {
-            // A size with either side at zero or below drops the surface. A request for the
-            // current size returns early and skips the redraw.
+            // A size with either side at zero or below drops the surface, and with no surface there
+            // is nothing to size the view to or center on. A request for the current size returns
+            // early and skips the redraw.
             if (w > 0 && h > 0)
             {
                 if (m_canvasSurface != null)
@@ -424,6 +425,7 @@ namespace MyLib.Pix32.UI
                     m_canvasSurface.Dispose();
                     m_canvasSurface = null;
                 }
+                return;
             }
 
             UpdateViewSize();
@@ -762,6 +764,12 @@ namespace MyLib.Pix32.UI
 
         protected override void OnPaint(PaintEventArgs e)
         {
+            // A dropped canvas (ResizeCanvas to an empty size) shows only the background.
+            if (m_canvasSurface == null)
+            {
+                e.Graphics.Clear(BackColor);
+                return;
+            }
             // Recomputes the matrices when the base scroll position has changed since the last
             // paint.
             if (this.AutoScrollPosition != m_lastAutoScrollPos)

@@ -128,12 +128,12 @@ namespace Brilator.Painter.UI.WPFCtrl
             // user sees.
             string curVersion = string.Format("{0}.{1}.{2}", v.Major, v.Minor, v.Build);
 
-            StringBuilder sb_topVersion = new StringBuilder();
+            StringBuilder sb_topVersion = new StringBuilder(1024);
             // Fills the downloadUrl slot of HC_CheckVersion despite its name.
-            StringBuilder sb_curVersion = new StringBuilder();
-            StringBuilder sb_fileName = new StringBuilder();
-            StringBuilder sb_fileSize = new StringBuilder();
-            StringBuilder sb_checkSum = new StringBuilder();
+            StringBuilder sb_curVersion = new StringBuilder(1024);
+            StringBuilder sb_fileName = new StringBuilder(1024);
+            StringBuilder sb_fileSize = new StringBuilder(1024);
+            StringBuilder sb_checkSum = new StringBuilder(1024);
             hcd = new BrilatorCloud_CheckVersion_delegate(HC_CheckVersion);
             AsyncCallback callback = new AsyncCallback(CallBackCheckVersion);
             // Returns at once; the button stays disabled until the callback shows a result.
