@@ -292,10 +292,13 @@ namespace PainterTests
         }
 
         // ColorizeEffect.Apply(src, offset, dst, dirtyRect) multiplied the whole dst and then
-        // copied the trimmed source back into the whole dst (a size-check exception). Only the
-        // dirty rectangle may change.
-        [Fact]
-        public void Colorize_WithDirtyRect_ChangesOnlyTheDirtyRect()
+        // copied the trimmed source back into the whole dst (a size-check exception); the masked
+        // overload with a null mask left the plain source copy. Only the dirty rectangle may
+        // change, and it is colorized.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Colorize_WithDirtyRect_ChangesOnlyTheDirtyRect(bool maskedOverloadWithNullMask)
         {
             var fx = new ColorizeEffect();
             ((ColorParamter)fx.Parameters[0]).Value = Color.FromArgb(255, 128, 0, 255);
@@ -305,7 +308,11 @@ namespace PainterTests
                 src.Fill(new Pixel(255, 200, 100, 50));
                 dst.Fill(new Pixel(255, 10, 20, 30));
 
-                fx.Apply(src, Point.Empty, dst, new Rectangle(2, 0, 2, 1));
+                Rectangle dirty = new Rectangle(2, 0, 2, 1);
+                if (maskedOverloadWithNullMask)
+                    fx.Apply(src, Point.Empty, dst, dirty, null, dirty);
+                else
+                    fx.Apply(src, Point.Empty, dst, dirty);
 
                 // Outside the dirty rect dst keeps its own pixels; inside, the source is
                 // multiplied by the colour: R 128*200>>8 = 100, G 0, B 255*50>>8 = 49, alpha from src.
@@ -313,21 +320,6 @@ namespace PainterTests
                     Assert.Equal(new Pixel(255, 10, 20, 30).Argb.ToString("X8"), dst[x, 0].Argb.ToString("X8"));
                 for (int x = 2; x < 4; x++)
                     Assert.Equal(new Pixel(255, 100, 0, 49).Argb.ToString("X8"), dst[x, 0].Argb.ToString("X8"));
-            }
-        }
-
-        // The masked overload with no mask colorizes the whole dirty rectangle, not just copies src.
-        [Fact]
-        public void Colorize_WithNullMask_ColorizesTheDirtyRect()
-        {
-            var fx = new ColorizeEffect();
-            ((ColorParamter)fx.Parameters[0]).Value = Color.FromArgb(255, 128, 0, 255);
-            using (var src = new MemorySurface(2, 1))
-            using (var dst = new MemorySurface(2, 1))
-            {
-                src.Fill(new Pixel(255, 200, 100, 50));
-                fx.Apply(src, Point.Empty, dst, dst.Bounds, null, dst.Bounds);
-                Assert.Equal(new Pixel(255, 100, 0, 49).Argb.ToString("X8"), dst[1, 0].Argb.ToString("X8"));
             }
         }
     }
